@@ -232,7 +232,7 @@ namespace PS_ControlPrecios
             // Percentages and quotas reach RecalcularPorParametros already resolved, either from
             // tblImpuestos or from the article. Rounding, base and decimals come from the general
             // parameters or the precioAntesImp override.
-            RecalcularPorParametros(bPrecioBase, bTrunc, bGrava, bDecimales, cPorcImpto1, cPorcImpto2, PrecioActualSinImpuesto, PrecioActualConImpuesto, ImpuestoEnImporte, equivalencia_, cCuotaImpto1, ienImporte1, cCuotaImpto2, ienImporte2);
+            RecalcularPorParametros(bPrecioBase, bTrunc, bGrava, bDecimales, cPorcImpto1, cPorcImpto2, PrecioActualSinImpuesto, PrecioActualConImpuesto, ImpuestoActualEnImporte, equivalencia_, cCuotaImpto1, ienImporte1, cCuotaImpto2, ienImporte2);
             bRet = true;
             return bRet;
         }
