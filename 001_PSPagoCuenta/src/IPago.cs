@@ -1,4 +1,4 @@
-using PSControlPrecios;
+using PS_ControlPrecios;
 using System.ServiceModel;
 
 namespace PS_PagoCuenta

@@ -543,7 +543,7 @@ namespace PS_PagoCuenta
                         + "COD_CLI, NOM_CLI, CALL_NUM, COL_CLI, COP_CLI, COD_CID, COD_EST, COD_PAIS, TEL1_CLI, TEL2_CLI, FAX_CLI, MAIL_CLI, RFC_CLI, CURP_CLI, GPO_CLI, LIM_CRE, PLA_CRE, POR_DES, COD_STS, ARCHIVO, COD_RUTA, COD_LISTA, CONTACTO1, PUESTO1, CONTACTO2, PUESTO2, CONTACTO3, PUESTO3, CONTACTO4, PUESTO4, FEC_ING, FEC_UVEN, FEC_UPAG, FEC_LCRE, SAL_CLI, METODO_PAGO, CUENTA_PAGO, NUM_EXT, NUM_INT, MAIL_CFD, NOM_COM, DP_CLI, RIF_CFDI, ID_CTAPAGO, CVE_ORIGDES, GPS_COORD, REGIMEN, SUBCUENTA) VALUES('"
                         + Escapa(datosCliente.COD_CLI) + "', '" + Escapa(datosCliente.NOM_CLI) + "', '" + Escapa(datosCliente.CALL_NUM) + "', '" + Escapa(datosCliente.COL_CLI)
                         + "', '" + Escapa(datosCliente.COP_CLI) + "', '" + dtEmpresa.Rows[0]["COD_CD"].ToString() + "', '" + dtEmpresa.Rows[0]["COD_EDO"].ToString()
-                        + "', '" + dtEmpresa.Rows[0]["COD_PAIS"].ToString() + "', '" + Escapa(datosCliente.TEL1_CLI) + "', '', '', '', '" + Escapa(datosCliente.RFC_CLI) + "', '', '0', 0, 0, 0, 1, '', '' , 1, '', '', '', '', '', '', '', '" + fecha_hoy + "', '" + fecha_hoy
+                        + "', '" + dtEmpresa.Rows[0]["COD_PAIS"].ToString() + "', '" + Escapa(datosCliente.TEL1_CLI) + "', '', '', '', '" + Escapa(datosCliente.RFC_CLI) + "', '', '0', 0, 0, 0, 1, '', '' , 1, '', '', '', '', '', '', '', '', '" + fecha_hoy + "', '" + fecha_hoy
                         + "', '" + fecha_hoy + "', '" + fecha_hoy + "', 0, 1, '', '" + Escapa(datosCliente.NUM_EXT)
                         + "', '" + Escapa(datosCliente.NUM_INT) + "', '', '', '', '',0, '', '', '', '');";
 

@@ -308,10 +308,10 @@ namespace PS_PagoCuenta
             }
             finally
             {
-                List<clsLista> clsLista = new List<clsLista>();
+                List<Lista.clsLista> clsLista = new List<Lista.clsLista>();
                 foreach (DataRow dataRow in susPagos.Rows)
                 {
-                    clsLista.Add(new clsLista()
+                    clsLista.Add(new Lista.clsLista()
                     {
                         Id = dataRow["COD_ALM"].ToString(),
                         Descripcion = dataRow["DES_ALM"].ToString()
@@ -340,10 +340,10 @@ namespace PS_PagoCuenta
             }
             finally
             {
-                List<clsLista> clsLista = new List<clsLista>();
+                List<Lista.clsLista> clsLista = new List<Lista.clsLista>();
                 foreach (DataRow dataRow in susNotas.Rows)
                 {
-                    clsLista.Add(new clsLista()
+                    clsLista.Add(new Lista.clsLista()
                     {
                         Id = dataRow["COD_NOTA"].ToString(),
                         Descripcion = dataRow["DES_NOTA"].ToString()
