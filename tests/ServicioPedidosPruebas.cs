@@ -191,7 +191,7 @@ namespace Pruebas
             Assert.Equal(new[] { "P1|en ruta", "P2|entregado" }, r["Folios"].Select(t => t["Folio"] + "|" + t["DesEstatus"]).OrderBy(t => t));
             JToken f = r["Folios"].First(t => (string)t["Folio"] == "P1");
             Assert.Equal("Ana Ruiz", (string)f["NomCliente"]);
-            Assert.Matches("^calle: Juarez 10  col: Centro .* tel: 5550001", (string)f["Direccion"]);
+            Assert.Matches("^calle: Juarez 10  col: Centro  c\\.p\\.: 06700  tel: 5550001", (string)f["Direccion"]);
             Assert.Equal("1", (string)f["Tipo"]);
             Assert.Equal("QUESO", (string)Assert.Single(Assert.Single(f["Partidas"])["ModificadoresIng"])["Codigo"]);
         }
@@ -209,7 +209,7 @@ namespace Pruebas
             Assert.Equal("pepe|Pepe Luna|R1|Repartidor Pepe", C(r["Repartidor"], "CodigoUsuario", "NombreUsuario", "CodigoRepartidor", "NombreRepartidor"));
             JToken f = Assert.Single(r["Folios"]);
             Assert.Equal("P1", (string)f["Folio"]);
-            Assert.Matches("^calle: Juarez 10  col: Centro .* tel: 5550001", (string)f["Direccion"]);
+            Assert.Matches("^calle: Juarez 10  col: Centro  c\\.p\\.: 06700  tel: 5550001", (string)f["Direccion"]);
             Assert.Equal("Hamburguesa", (string)Assert.Single(f["Partidas"])["Descripcion"]);
         }
 

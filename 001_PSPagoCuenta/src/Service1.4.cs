@@ -38,12 +38,12 @@ namespace PS_PagoCuenta
                     String EstatusPedido = "";
                     foreach (DataRow fila in dt.Rows)
                     {
-                        sqlConsulta = "SELECT NOM_CLI, CALL_NUM, COL_CLI, COD_CLI, " +
+                        sqlConsulta = "SELECT NOM_CLI, CALL_NUM, COL_CLI, COP_CLI, " +
                             "TEL1_CLI, TEL2_CLI FROm tblcatclientes WHERe COD_CLI = '" + fila["COD_CLI"].ToString() + "';";
                         DataTable dtCliente = baseDatos.datatableBD(sqlConsulta);
 
                         string DatosCliente = "calle: " + dtCliente.Rows[0]["CALL_NUM"].ToString() + "  col: " +
-                         dtCliente.Rows[0]["COL_CLI"].ToString() + "  c.p.: " + dtCliente.Rows[0]["COD_CLI"].ToString() +
+                         dtCliente.Rows[0]["COL_CLI"].ToString() + "  c.p.: " + dtCliente.Rows[0]["COP_CLI"].ToString() +
                          "  tel: " + dtCliente.Rows[0]["TEL1_CLI"].ToString() + "  " ?? "";
 
                         String NombreCliente = dtCliente.Rows[0]["NOM_CLI"].ToString();
@@ -196,12 +196,12 @@ namespace PS_PagoCuenta
                                     String EstatusPedido = "";
                                     foreach (DataRow fila in dt.Rows)
                                     {
-                                        sqlConsulta = "SELECT NOM_CLI, CALL_NUM, COL_CLI, COD_CLI, " +
+                                        sqlConsulta = "SELECT NOM_CLI, CALL_NUM, COL_CLI, COP_CLI, " +
                                             "TEL1_CLI, TEL2_CLI FROm tblcatclientes WHERe COD_CLI = '" + fila["COD_CLI"].ToString() + "';";
                                         DataTable dtCliente = baseDatos.datatableBD(sqlConsulta);
 
                                         string DatosCliente = "calle: " + dtCliente.Rows[0]["CALL_NUM"].ToString() + "  col: " +
-                                         dtCliente.Rows[0]["COL_CLI"].ToString() + "  c.p.: " + dtCliente.Rows[0]["COD_CLI"].ToString() +
+                                         dtCliente.Rows[0]["COL_CLI"].ToString() + "  c.p.: " + dtCliente.Rows[0]["COP_CLI"].ToString() +
                                          "  tel: " + dtCliente.Rows[0]["TEL1_CLI"].ToString() + "  " ?? "";
 
                                         String NombreCliente = dtCliente.Rows[0]["NOM_CLI"].ToString();
