@@ -84,6 +84,13 @@ namespace Pruebas
         }
 
         [Fact]
+        public void GuardaCliente_SinEmpresaNoDevuelveCodigoDeClienteNoGuardado()
+        {
+            Assert.Equal("", servicio.GuardaCliente(Js(new { COD_CLI = "", NOM_CLI = "Luis", TEL1_CLI = "5559999" })));
+            Assert.Equal("0", V("SELECT COUNT(*) FROM tblCatClientes WHERE COD_CLI = '5559999'"));
+        }
+
+        [Fact]
         public void ConsultaPedidos_DevuelveLosPedidosADomicilioVigentesDelCliente()
         {
             Pedido("P1", 12, folRef: "AUT55");

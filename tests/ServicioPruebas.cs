@@ -183,6 +183,14 @@ namespace Pruebas
         }
 
         [Fact]
+        public void OrdenComandaNumeraLaPreparacionSeguidaEnElArea()
+        {
+            var taco = new { COD_ART = "TACO", DES_PRO = "Taco", CAN_PRO = 1, NOTA = "", NUM_CTA = "1", PRE_ART = "29", Modificadores = new object[0] };
+            servicio.OrdenComanda(JsonConvert.SerializeObject(new { COD_MESA = "M1", COD_USU = "MESERO1", COD_ALM = "1", ALM_MP = "1", MES_ADJUNTA = "", Listas = new[] { taco, taco, taco } }));
+            Assert.Equal("2,3,4", BaseDePrueba.Valor("SELECT GROUP_CONCAT(ORD_COM ORDER BY NUM_REN) FROM tblComandas WHERE COD_MESA='M1'"));
+        }
+
+        [Fact]
         public void OrdenComandaGuardaModificadoresDeListaYDeIntercambio()
         {
             string solicitud = JsonConvert.SerializeObject(new

@@ -177,8 +177,7 @@ namespace PS_PagoCuenta
                 this.Cantidad = tools.Cantidad;
                 this.Modificable = tools.Modificable;
                 this.NumPartida = tools.NumPartida;
-                // Modificadores is not copied, so item modifiers in the JSON are lost when
-                // constructed from a string.
+                this.Modificadores = tools.Modificadores;
                 this.Notas = tools.Notas;
             }
   
@@ -324,7 +323,7 @@ namespace PS_PagoCuenta
                 this.NomCliente = tools.NomCliente;
                 this.Direccion = tools.Direccion;
                 this.Total = tools.Total;
-                // Partidas is not copied here either; only the header fields survive.
+                this.Partidas = tools.Partidas;
                 this.Tipo = tools.Tipo;
 
             }

@@ -28,7 +28,7 @@ namespace PS_PagoCuenta
                 venCaj = Datos.venCaj;
                 cuentas = Datos.cuentas;
                 formasPago = Datos.formasPago;
-                // total is never copied, so it stays 0 when built from JSON.
+                total = Datos.total;
                 sFolConVta = Datos.sFolConVta;
                 sFolGrlVta = Datos.sFolGrlVta;
                 Listas = Datos.Listas;
@@ -66,7 +66,7 @@ namespace PS_PagoCuenta
                 numCaj = Datos.numCaj;
                 venCaj = Datos.venCaj;
                 cuentas = Datos.cuentas;
-                // total is not copied here either and stays 0.
+                total = Datos.total;
                 formasPago = Datos.formasPago;
             }
         }

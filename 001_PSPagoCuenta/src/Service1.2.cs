@@ -548,14 +548,17 @@ namespace PS_PagoCuenta
                         + "', '" + Escapa(datosCliente.NUM_INT) + "', '', '', '', '',0, '', '', '', '');";
 
                     sqlSelect = sqlSelect + "  INSERT INTO tblGpoClientes (COD_CLI, COD_GPO, COD_AGR) values ('" + Escapa(datosCliente.COD_CLI) + "'," + grupo + "," + agrupacion + ");";
-                    objBD.ejecuta(sqlSelect);
+                    if (!objBD.ejecuta(sqlSelect))
+                    {
+                        datosCliente.COD_CLI = "";
+                    }
                 }
 
             }
             catch (Exception caughtException)
             {
                 string des= caughtException.Message;
-
+                datosCliente.COD_CLI = "";
             }
             return datosCliente.COD_CLI ;
         }

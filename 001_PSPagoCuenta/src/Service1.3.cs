@@ -183,6 +183,10 @@ namespace PS_PagoCuenta
                                 RegresaFolioGrl(true, "PEDI", ref sTextoAnterior);
                                 iVueltasSecu = 1;
                             }
+                            else
+                            {
+                                throw new Exception(ObjDB.mensaje);
+                            }
                         }
                         else
                         {

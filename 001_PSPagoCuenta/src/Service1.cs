@@ -419,12 +419,15 @@ namespace PS_PagoCuenta
 
                 nota = Regex.Replace(c.NOTA, @"(?<!\r)\n", "\r\n");
 
-                _devuelveArt = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values ('" + clsComanda.COD_MESA + "', '" + c.DES_PRO + "', " + _CAN_PRO + ", " + precio + ", '" + vrBA1_PP1.UnidadActual + "',  " + (Convert.ToDecimal(_CAN_PRO) * precio) + ", " + vrBA1_PP1.PrecioSinImpuestos + ", " + vrBA1_PP1.PorcentajeImpuesto1 + ", " + vrBA1_PP1.PorcentajeImpuesto2 + ", '" + vendedorPrincipal + "', '" + clsComanda.COD_ALM + "', " + vrBA1_PP1.DescuentoAplicadoAlPrecio + ", 0, '" + c.COD_ART + "', 0, " + renglon + ",  " + numeroComanda + ", " + area + ", '" + nota + "', 'PUBLIC', " + vrBA1_PP1.ImpuestoEnImporte + ", '" + clsComanda.MES_ADJUNTA + "',  " + c.NUM_CTA + ", '" + clsComanda.ALM_MP + "', '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("hh:mm:ss") + "', 0, 0, 0); ";
-                _insertarArt = _devuelveArt + " INSERT INTO tblComandas (COD_MESA, FOLIO, CAN_ART, COD1_ART, MOD_ART, NUM_COM, COD_AIM, NOTA_COM, NUM_CTA, PREP_ART, ORD_COM, ORIGEN, NUM_REN, MESA_ADJ, HORA_REG) values ('" + clsComanda.COD_MESA + "', '', " + _CAN_PRO + ", '" + c.COD_ART + "', 0, " + numeroComanda + ", " + area + ", '" + nota + "',  " + c.NUM_CTA + ",0, " + renFolPos + ", 1, " + renglon + ", '" + clsComanda.MES_ADJUNTA + "','" + DateTime.Now.ToString("hh:mm") + "'); ";
+                Dictionary<string, object> parametros = new Dictionary<string, object> { { "@COD_MESA", clsComanda.COD_MESA }, { "@DES_PRO", c.DES_PRO },
+                    { "@COD_ALM", clsComanda.COD_ALM }, { "@COD_ART", c.COD_ART }, { "@NOTA", nota }, { "@MES_ADJUNTA", clsComanda.MES_ADJUNTA },
+                    { "@NUM_CTA", c.NUM_CTA }, { "@ALM_MP", clsComanda.ALM_MP } };
+                _devuelveArt = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values (@COD_MESA, @DES_PRO, " + _CAN_PRO + ", " + precio + ", '" + vrBA1_PP1.UnidadActual + "',  " + (Convert.ToDecimal(_CAN_PRO) * precio) + ", " + vrBA1_PP1.PrecioSinImpuestos + ", " + vrBA1_PP1.PorcentajeImpuesto1 + ", " + vrBA1_PP1.PorcentajeImpuesto2 + ", '" + vendedorPrincipal + "', @COD_ALM, " + vrBA1_PP1.DescuentoAplicadoAlPrecio + ", 0, @COD_ART, 0, " + renglon + ",  " + numeroComanda + ", " + area + ", @NOTA, 'PUBLIC', " + vrBA1_PP1.ImpuestoEnImporte + ", @MES_ADJUNTA,  @NUM_CTA, @ALM_MP, '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("hh:mm:ss") + "', 0, 0, 0); ";
+                _insertarArt = _devuelveArt + " INSERT INTO tblComandas (COD_MESA, FOLIO, CAN_ART, COD1_ART, MOD_ART, NUM_COM, COD_AIM, NOTA_COM, NUM_CTA, PREP_ART, ORD_COM, ORIGEN, NUM_REN, MESA_ADJ, HORA_REG) values (@COD_MESA, '', " + _CAN_PRO + ", @COD_ART, 0, " + numeroComanda + ", " + area + ", @NOTA,  @NUM_CTA,0, " + renFolPos + ", 1, " + renglon + ", @MES_ADJUNTA,'" + DateTime.Now.ToString("hh:mm") + "'); ";
 
                 if (c.Modificadores.Count > 0) //Modificadores
                 {
-                    _insertarArt = _insertarArt + "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values ('" + clsComanda.COD_MESA + "', " + numeroComanda + ", " + c.NUM_CTA + ", '" + c.COD_ART + "', '" + c.COD_ART + "', 1, " + _CAN_PRO + ", '" + clsComanda.MES_ADJUNTA + "', " + renglon + ", '', '" + vrBA1_PP1.UnidadActual + "'); ";
+                    _insertarArt = _insertarArt + "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values (@COD_MESA, " + numeroComanda + ", @NUM_CTA, @COD_ART, @COD_ART, 1, " + _CAN_PRO + ", @MES_ADJUNTA, " + renglon + ", '', '" + vrBA1_PP1.UnidadActual + "'); ";
                     Cantidad = 0;
                     string unidad = "";
                     foreach (Modificadores m in c.Modificadores)
@@ -460,8 +463,16 @@ namespace PS_PagoCuenta
 
                         Cantidad *= Convert.ToDecimal(_CAN_PRO);
 
-                        _insertarArt = _insertarArt + "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values ('" + clsComanda.COD_MESA + "', " + numeroComanda + ", " + c.NUM_CTA + ", '" + c.COD_ART + "', '" + m.id + "', 0, " + Cantidad + ", '" + clsComanda.MES_ADJUNTA + "', " + renglon + ", '', '" + unidad + "'); ";
+                        string ingrediente = "@ING" + parametros.Count;
+                        parametros.Add(ingrediente, m.id);
+                        _insertarArt = _insertarArt + "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values (@COD_MESA, " + numeroComanda + ", @NUM_CTA, @COD_ART, " + ingrediente + ", 0, " + Cantidad + ", @MES_ADJUNTA, " + renglon + ", '', '" + unidad + "'); ";
                     }
+                }
+
+                respuestaComanda = clsBaseDatos.ejecuta(_insertarArt, parametros);
+                if (respuestaComanda == false)
+                {
+                    break;
                 }
 
                 String _COD_IMP = "0";
@@ -515,7 +526,7 @@ namespace PS_PagoCuenta
                 renglon++;
             }
 
-            if (respuestaComanda == false)
+            if (respuestaComanda == true)
             {
                 tablaParaImprimr(jsonSolicitud, numeroComanda, vendedorPrincipal);
             }

@@ -55,7 +55,7 @@ namespace PS_PagoCuenta
                 ord = oBd.stringValor("SELECT MAX(ORD_COM) AS MAXORDEN FROM tblComandas WHERE COD_AIM=" + COD_AIM + ";");
                 if (ord.Length == 0) ord = "1";
                 orden = Convert.ToInt32(ord);
-                prod = prod + orden;
+                prod = 1 + orden;
                 not = System.Text.RegularExpressions.Regex.Replace(item.NOTA, @"(?<!\r)\n", "\r\n");
                 sSql__ = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values ('"
                     + EscaparSql(cmd.COD_MESA) + "', '" + EscaparSql(item.DES_PRO) + "', " + cantidad__ + ", " + cant2Vender + ", '" + dp.UnidadActual + "',  " + Convert.ToDecimal(cantidad__) * cant2Vender + ", " + dp.PrecioSinImpuestos + ", " + dp.PorcentajeImpuesto1 + ", " + dp.PorcentajeImpuesto2 + ", '" + VENDEDOR + "', '" + EscaparSql(cmd.COD_ALM) + "', " + dp.DescuentoAplicadoAlPrecio + ", 0, '" + EscaparSql(item.COD_ART) + "', 0, " + renglon + ",  " + comanda + ", " + COD_AIM + ", '" + EscaparSql(not) + "', 'PUBLIC', " + dp.ImpuestoEnImporte + ", '" + EscaparSql(cmd.MES_ADJUNTA) + "', '" + EscaparSql(NumCta) + "', '" + EscaparSql(cmd.ALM_MP) + "', '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("hh:mm:ss") + "', 0, 0, 0); ";

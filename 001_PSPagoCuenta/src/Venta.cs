@@ -1471,11 +1471,13 @@ namespace PS_PagoCuenta
                         cCantidadSalida = 0;
                     }
                     cCosPEPS = cCosPEPS + cCantidadSalidaCapa * (cCosUnd / cEqvUnd);
+                    string[,] sCapasAnteriores = sArregloCapas;
                     sArregloCapas = new string[iCapas, 4];
-                    sArregloCapas[iCapas, 0] = cCantidadSalidaCapa.ToString();
-                    sArregloCapas[iCapas, 1] = sNumeroLote;
-                    sArregloCapas[iCapas, 2] = dFechaCaducidad;
-                    sArregloCapas[iCapas, 3] = iNumeroDePartida.ToString();
+                    Array.Copy(sCapasAnteriores, sArregloCapas, (iCapas - 1) * 4);
+                    sArregloCapas[iCapas - 1, 0] = cCantidadSalidaCapa.ToString();
+                    sArregloCapas[iCapas - 1, 1] = sNumeroLote;
+                    sArregloCapas[iCapas - 1, 2] = dFechaCaducidad;
+                    sArregloCapas[iCapas - 1, 3] = iNumeroDePartida.ToString();
                     iTotalCapasLote = iCapas;
                     dFechaRef = DateTime.Now.ToString("yyyyMMdd");
                     rstConsulta = bd.datatableBD("SELECT FEC_MOV FROM tblGralAlmacen WHERE(REF_MOV = '" + EscaparTexto(FolioDeSalida) + "');");
@@ -1840,8 +1842,9 @@ namespace PS_PagoCuenta
             if (DesglosePromocion(codPaq, canPaq, codPaq, ref rstApuntador, ref rstRenPaquetes, sCodAlmBase))
             {
                 iIndexColeccion = 0;
-                foreach (DataRow drDatos in rstApuntador.Rows)
+                for (int iApuntador = 0; iApuntador < rstApuntador.Rows.Count; iApuntador++)
                 {
+                    DataRow drDatos = rstApuntador.Rows[iApuntador];
                     codPaq = drDatos["PRI_PAQ"].ToString();
                     if (DesglosePromocion(codPaq, Convert.ToDecimal(drDatos["CAN_SUB"].ToString()), drDatos["SUB_PAQ"].ToString(), ref rstApuntador, ref rstRenPaquetes, sCodAlmBase))
                     {

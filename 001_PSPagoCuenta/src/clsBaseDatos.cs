@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Data;
 using System.Data.SqlClient;
@@ -52,8 +53,6 @@ namespace PS_PagoCuenta
                     break;
                 case "MSSQL":
                     tipo = "MSSQL";
-                    // cxnBD copies the SQL Server string, so the "Data" prefix test in the query
-                    // methods also applies to MSSQL strings that begin with "Data Source".
                     conexionMSSQL.ConnectionString = ConfigurationSettings.AppSettings["connStringMSSQL"].ToString();                    
                     cxnBD = conexionMSSQL.ConnectionString;
                     break;
@@ -153,21 +152,21 @@ namespace PS_PagoCuenta
         /// <summary>
         /// Runs a non-query statement and returns true on success. mensaje holds the statement, or
         /// on failure the error text followed by the statement. An empty string returns false
-        /// without touching the database.
+        /// without touching the database. parametros, when given, holds the statement's values by
+        /// name (@NAME); a null value is written as empty text.
         /// </summary>
-        public bool ejecuta(string cadena)
+        public bool ejecuta(string cadena, Dictionary<string, object> parametros = null)
         {
             mensaje = cadena;
             bool ejecuta = false;
 
             if (cadena.Length > 0)
             {
-                // A connection string starting with "Data" is routed through the native MySQL path
-                // in Guarda. This applies even when DataBaseType is "MSSQL", since only cxnBD is
-                // checked here.
-                if (cxnBD.Substring(0,4)== "Data")
+                // A MySQL connection string that does not start with "DSN" is routed through the
+                // native MySQL path in Guarda, as the constructor set it up.
+                if (tipo == "MySQL" && cxnBD.Substring(0, 3).ToUpper() != "DSN")
                 {
-                    ejecuta = Guarda(cadena);
+                    ejecuta = Guarda(cadena, parametros);
                 }
                 else
                 {
@@ -186,6 +185,13 @@ namespace PS_PagoCuenta
                     } 
 
                     comando.CommandText = cadena;
+                    foreach (KeyValuePair<string, object> parametro in parametros ?? new Dictionary<string, object>())
+                    {
+                        DbParameter dbParametro = comando.CreateParameter();
+                        dbParametro.ParameterName = parametro.Key;
+                        dbParametro.Value = parametro.Value ?? "";
+                        comando.Parameters.Add(dbParametro);
+                    }
                     try
                     {
                         
@@ -222,7 +228,7 @@ namespace PS_PagoCuenta
             {
                 mensaje = cxnBD;
 
-                if (cxnBD.Substring(0, 4) == "Data")
+                if (tipo == "MySQL" && cxnBD.Substring(0, 3).ToUpper() != "DSN")
                 {
 
                     tabla = DatosDataTableMysql(sentencia);
@@ -289,7 +295,7 @@ namespace PS_PagoCuenta
         {
             string valor = "";
 
-            if (cxnBD.Substring(0, 4) == "Data")
+            if (tipo == "MySQL" && cxnBD.Substring(0, 3).ToUpper() != "DSN")
             {
 
                 valor = stringMy(sentencia);
@@ -439,7 +445,7 @@ namespace PS_PagoCuenta
         /// when nothing throws. Errors are not copied to mensaje, so ejecuta leaves the statement
         /// text there on both outcomes.
         /// </summary>
-        private bool Guarda(string sentencia)
+        private bool Guarda(string sentencia, Dictionary<string, object> parametros = null)
         {
 
             bool datos = false;
@@ -464,6 +470,10 @@ namespace PS_PagoCuenta
  
                     var command = new MySqlCommand(sentencia, connection);
                     command.CommandType = CommandType.Text;
+                    foreach (KeyValuePair<string, object> parametro in parametros ?? new Dictionary<string, object>())
+                    {
+                        command.Parameters.AddWithValue(parametro.Key, parametro.Value ?? "");
+                    }
                     command.ExecuteReader();
 
                     if (connection.State == ConnectionState.Open)

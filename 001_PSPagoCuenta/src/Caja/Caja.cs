@@ -5,10 +5,9 @@ using System.Xml.Serialization;
 namespace PS_PagoCuenta.Caja
 {
     /// <summary>
-    /// Register entry with a code and a description; its contract name is the same as clsCaja's, so
-    /// both map to "clsCaja" on the wire.
+    /// Register entry with a code and a description.
     /// </summary>
-    [DataContract(Name = "clsCaja")]
+    [DataContract(Name = "clsCajas")]
     public class clsCajas
     {
         [DataMember(Name = "Codigo")]

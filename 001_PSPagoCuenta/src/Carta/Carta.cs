@@ -114,8 +114,7 @@ namespace PS_PagoCuenta.Carta
         }
 
         /// <summary>
-        /// Only ID is copied from the parsed JSON, so Listas stays null after this constructor even
-        /// when the JSON contains it.
+        /// Copies ID and Listas from the parsed JSON.
         /// </summary>
         public EstructuraModificable(string json)
         {
@@ -123,6 +122,7 @@ namespace PS_PagoCuenta.Carta
             {
                 EstructuraModificable item = JsonConvert.DeserializeObject<EstructuraModificable>(json);
                 ID = item.ID;
+                Listas = item.Listas;
             }
         }
 

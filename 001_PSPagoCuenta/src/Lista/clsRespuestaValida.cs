@@ -3,8 +3,7 @@ using Newtonsoft.Json;
 namespace PS_PagoCuenta.Lista
 {
     /// <summary>
-    /// Validation reply from the server; the string constructor copies only some of the
-    /// deserialized fields.
+    /// Validation reply from the server; the string constructor copies the deserialized fields.
     /// </summary>
     class clsRespuestaValida
     {
@@ -23,8 +22,10 @@ namespace PS_PagoCuenta.Lista
                 this.MostrarPrecio = objRespuesta.MostrarPrecio;
                 this.Terminal = objRespuesta.Terminal;
                 this.CargoXEntrega = objRespuesta.CargoXEntrega;
-                // almacenExistencia, almacenGeneral, pagoParaEntrega and pagoParaRecoger are not
-                // copied, so they stay null on this path even when present in the JSON.
+                this.almacenExistencia = objRespuesta.almacenExistencia;
+                this.almacenGeneral = objRespuesta.almacenGeneral;
+                this.pagoParaEntrega = objRespuesta.pagoParaEntrega;
+                this.pagoParaRecoger = objRespuesta.pagoParaRecoger;
                 this.pagoEnMesa = objRespuesta.pagoEnMesa;
             }
         }
