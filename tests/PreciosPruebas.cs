@@ -138,5 +138,41 @@ namespace Pruebas
             objPoliticas.RecalcularPrecioPorParametros(Cadena, "IVA", 10.4m, 0, 0, 1);
             Assert.Equal(10m, objPoliticas.PrecioSinImpuesto);
         }
+
+        [Fact]
+        public void BaseUnoRedondeaYTruncaElPrecioConImpuesto()
+        {
+            PoliticasPrecios objPoliticas = new PoliticasPrecios();
+            Parametros(1, 2, 0);
+            objPoliticas.RecalcularPrecioPorParametros(Cadena, "IVA", 0, 116.129m, 0, 1);
+            Assert.Equal(116.13m, objPoliticas.PrecioConImpuesto);
+
+            Parametros(1, 2, 1);
+            objPoliticas.RecalcularPrecioPorParametros(Cadena, "IVA", 0, 116.129m, 0, 1);
+            Assert.Equal(116.12m, objPoliticas.PrecioConImpuesto);
+        }
+
+        [Fact]
+        public void UnidadSinCostoNoVuelveAAplicarElTipoDeCambio()
+        {
+            BaseDePrueba.Ejecuta("INSERT INTO tblMonedas (COD_MON, TIP_CAM) VALUES (2, 20)", "INSERT INTO tblCatArticulos (COD1_ART, COD_IMP, COD_MON) VALUES ('DOLAR', 1, 2)",
+                "INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, PRE_UND, COS_UCO) VALUES ('DOLAR', 'PZA', 1, 100, 5)");
+            PoliticasPrecios objPoliticas = new PoliticasPrecios();
+            decimal cPrecio = 100;
+            objPoliticas.PrecioDescuentoConImpuesto(Cadena, "DOLAR", "PZA", ref cPrecio, 0, 0, true, 1);
+            Assert.Equal(100m, objPoliticas.CostoArticulo);
+
+            objPoliticas.PrecioDescuentoConImpuesto(Cadena, "DOLAR", "CAJ", ref cPrecio, 0, 0, true, 1);
+            Assert.Equal(0m, objPoliticas.CostoArticulo);
+        }
+
+        [Fact]
+        public void CadaInstanciaGuardaSusPropiosPrecios()
+        {
+            PoliticasPrecios objIva = new PoliticasPrecios();
+            objIva.CalcularPrecioConImpuesto(Cadena, "IVA", 100, 0, 1);
+            new PoliticasPrecios().CalcularPrecioConImpuesto(Cadena, "SIMPLE", 100, 0, 1);
+            Assert.Equal(116m, objIva.PrecioConImpuesto);
+        }
     }
 }

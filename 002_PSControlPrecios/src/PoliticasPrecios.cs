@@ -70,20 +70,20 @@ namespace PS_ControlPrecios
         #region Variables usadas
 
         // Miembros privados para las propiedades
-        internal static bool bImpuestoGravable = false;
-        internal static int iCodigoMonedaArticulo = 1;
-        internal static decimal cPrecioConImpuesto = Decimal.Zero;
-        internal static decimal cPrecioSinImpuesto = Decimal.Zero;
-        internal static decimal cImpuestoPorImporte = Decimal.Zero;
-        internal static decimal cPorcentajeImpuesto1 = Decimal.Zero;
-        internal static decimal cPorcentajeImpuesto2 = Decimal.Zero;
-        internal static decimal cCostoArticulo = Decimal.Zero;
-        internal static string sMensajeDevuelto = "";
-        internal static decimal cCuotaImporImpuesto1 = Decimal.Zero;
-        internal static decimal cCuotaImporImpuesto2 = Decimal.Zero;
-        internal static decimal cCuotaImpuestoBase1 = Decimal.Zero;
-        internal static decimal cCuotaImpuestoBase2 = Decimal.Zero;
-        internal static decimal cEquivUnidad = Decimal.Zero;
+        internal bool bImpuestoGravable = false;
+        internal int iCodigoMonedaArticulo = 1;
+        internal decimal cPrecioConImpuesto = Decimal.Zero;
+        internal decimal cPrecioSinImpuesto = Decimal.Zero;
+        internal decimal cImpuestoPorImporte = Decimal.Zero;
+        internal decimal cPorcentajeImpuesto1 = Decimal.Zero;
+        internal decimal cPorcentajeImpuesto2 = Decimal.Zero;
+        internal decimal cCostoArticulo = Decimal.Zero;
+        internal string sMensajeDevuelto = "";
+        internal decimal cCuotaImporImpuesto1 = Decimal.Zero;
+        internal decimal cCuotaImporImpuesto2 = Decimal.Zero;
+        internal decimal cCuotaImpuestoBase1 = Decimal.Zero;
+        internal decimal cCuotaImpuestoBase2 = Decimal.Zero;
+        internal decimal cEquivUnidad = Decimal.Zero;
 
         #endregion
 
@@ -244,7 +244,7 @@ namespace PS_ControlPrecios
             cPrecioConImpuesto = Decimal.Zero;
             decimal _Precio = Decimal.Zero;
 
-            // The early return happens after both static prices were reset to zero. A zero price
+            // The early return happens after both prices were reset to zero. A zero price
             // on the chosen base therefore leaves PrecioSinImpuesto and PrecioConImpuesto at zero
             // rather than at the result of an earlier call.
             if (bBaseParaPrecio == 0)
@@ -332,7 +332,7 @@ namespace PS_ControlPrecios
             }
             else
             {
-                cPrecioSinImpuesto = bTruncarPrecio ? TruncarImporte(cPrecioSinImpuesto, DecimalesParaPrecioBase) : Convert.ToDecimal(cPrecioSinImpuesto.ToString(_cFormatoDecimales));
+                cPrecioConImpuesto = bTruncarPrecio ? TruncarImporte(cPrecioConImpuesto, DecimalesParaPrecioBase) : Convert.ToDecimal(cPrecioConImpuesto.ToString(_cFormatoDecimales));
 
                 _Precio = cPrecioConImpuesto - cImpuestoPorImporte;
 
@@ -462,7 +462,7 @@ namespace PS_ControlPrecios
                 CostoDelArticulo(CadenaDeConexion, CodigoDeArticulo, UnidadMovimiento, iMoneda);
             }
 
-            // This final recalculation overwrites the static prices using the configured base,
+            // This final recalculation overwrites the prices using the configured base,
             // decimals and truncation. The values computed above act only as its inputs.
             RecalcularPrecioPorParametros(CadenaDeConexion, CodigoDeArticulo, cPrecioSinImpuesto, cPrecioConImpuesto, ImpuestoEnImporte, cEquiv);
             bRet = true;
@@ -516,7 +516,7 @@ namespace PS_ControlPrecios
             if (ValidarDescuento)
             {
                 // A false result here skips both the cost lookup and the final recalculation. The
-                // static prices then hold the values computed in this method.
+                // prices then hold the values computed in this method.
                 bRet = ValidarCambioDePrecios(CadenaDeConexion, CodigoDeUsuario, PrecioActualSinImpuesto, cPrecioSinImpuesto);
             }
 
@@ -666,11 +666,11 @@ namespace PS_ControlPrecios
         private void CostoDelArticulo(string CadenaDeConexion, string CodigoDeArticulo, string Unidad, int Moneda)
         {
             DataTable rsC = new DataTable();
+            cCostoArticulo = Decimal.Zero;
             rsC = Conexiones.DevuelveDataTable(CadenaDeConexion, "SELECT COS_UCO FROM tblUndCosPreArt WHERE (COD1_ART='" + EscaparTexto(CodigoDeArticulo) + "' AND COD_UND='" + EscaparTexto(Unidad) + "');");
             if (rsC.Rows.Count != 0)
             {
-                // If no cost row matches the article and unit, cCostoArticulo keeps the value it
-                // already held.
+                // If no cost row matches the article and unit, cCostoArticulo stays at zero.
                 cCostoArticulo = Convert.ToDecimal(rsC.Rows[0]["COS_UCO"].ToString());
             }
             rsC.Clear();
