@@ -193,11 +193,41 @@ namespace Pruebas
         }
 
         [Theory]
-        [InlineData("Tacos", "Tacos             2   12.50   25.00")]
-        [InlineData("Tacos al pastor con queso", "Tacos al pastor   2   12.50   25.00")]
+        [InlineData("Tacos", "Tacos          2   12.50   25.00")] // 32 caracteres, el ancho del ticket
+        [InlineData("Tacos al pastor con queso", "Tacos al pas   2   12.50   25.00")]
         public void AgregaArticuloCortaElNombreYAlineaColumnas(string nombre, string linea)
         {
-            Assert.Contains(linea + "\n", Texto(Imprime(t => t.AgregaArticulo(nombre, 2, 12.5, 25))));
+            Assert.Contains("\x1B" + "a\0" + linea + "\n", Texto(Imprime(t => t.AgregaArticulo(nombre, 2, 12.5, 25))));
+        }
+
+        [Fact]
+        public void ImagenPorBandasFijaInterlineadoDe24Puntos()
+        {
+            string ruta = Spool("DaldaDorPrueba");
+            Type tipo = typeof(TicketPrinter).Assembly.GetType("DaldaDor.ThermalPrinter");
+            using (Bitmap imagen = new Bitmap(8, 48))
+                tipo.GetMethod("PrintImage").Invoke(Activator.CreateInstance(tipo, "DaldaDorPrueba"),
+                    new object[] { imagen, Enum.ToObject(tipo.GetNestedType("Align"), 0), 384 });
+
+            Assert.True(Contiene(File.ReadAllBytes(ruta), 0x1B, 0x33, 24, 0x1B, 0x2A, 33));
+        }
+
+        static int Alto1(Action<TicketPrinter1> arma)
+        {
+            TicketPrinter1 t = new TicketPrinter1();
+            t.Inicia("Ticket", 220);
+            arma(t);
+            return t.GeneratePreview().Height;
+        }
+
+        [Fact]
+        public void TicketPrinter1LineasDeAnchoCompletoCabenEnUnRenglon()
+        {
+            int renglon = Alto1(t => t.TextoIzquierda("TOTAL"));
+            Assert.Equal(renglon, Alto1(t => t.TextoExtremos("TOTAL", "$105.50")));
+            Assert.Equal(renglon, Alto1(t => t.AgregaArticulo("Tacos al pastor", 3, 18.5, 55.5)));
+            Assert.Equal(renglon, Alto1(t => t.EncabezadoVenta()));
+            Assert.Equal(Alto1(t => t.TextoCentro("-\n")), Alto1(t => t.LineasGuion()));
         }
 
         [Fact]

@@ -138,6 +138,8 @@ namespace DaldaDor
 
             // Convertir a blanco y negro
             Bitmap mono = ConvertToMonochrome(resized);
+            original.Dispose();
+            resized.Dispose();
 
             // Aplicar alineación usando ESC a
             // ESC a 0 = izquierda, 1 = centro, 2 = derecha
@@ -152,6 +154,7 @@ namespace DaldaDor
 
             // Convertir la imagen a comandos ESC/POS de bitmap
             byte[] imageCommand = ConvertToEscPosImage(mono);
+            mono.Dispose();
 
             return RawPrinterHelper.SendBytesToPrinter(printerName, imageCommand);
         }
@@ -219,7 +222,7 @@ namespace DaldaDor
         /// <summary>
         /// Writes the image in 24-dot bands using ESC * 33, 24-dot double density. Each column
         /// takes 3 bytes with the top pixel in the high bit. For a width of 384, nL is 128 and nH
-        /// is 1.
+        /// is 1. Line spacing is set to 24 dots, so each band's feed ends where the next begins.
         /// </summary>
         private static byte[] ConvertToEscPosImage(Bitmap bmp)
         {
@@ -228,6 +231,9 @@ namespace DaldaDor
                 int width = bmp.Width;
                 int height = bmp.Height;
                 int widthBytes = (width + 7) / 8; // ceil(width/8)
+
+                // Interlineado de 24 puntos (ESC 3 24)
+                ms.Write(new byte[] { 0x1B, 0x33, 24 }, 0, 3);
 
                 for (int y = 0; y < height; y += 24)
                 {

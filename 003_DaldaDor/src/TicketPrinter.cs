@@ -251,9 +251,10 @@ namespace DaldaDor
             string precioStr = precio.ToString("0.00");
             string totalStr = total.ToString("0.00");
 
-            // The 6 covers separators and padding. For example, at 32 characters, with cant "2",
-            // precio "12.50" and total "25.00", 32 - (1 + 5 + 5 + 6) leaves 15 for the name.
-            int anchoNombre = ticketLetras - (cantStr.Length + precioStr.Length + totalStr.Length + 6);
+            // Each number takes its padded width, or its length when longer, and the 3 covers the
+            // separators. For example, at 32 characters, with cant "2", precio "12.50" and total
+            // "25.00", 32 - (3 + 7 + 7 + 3) leaves 12 for the name.
+            int anchoNombre = ticketLetras - (Math.Max(3, cantStr.Length) + Math.Max(7, precioStr.Length) + Math.Max(7, totalStr.Length) + 3);
             // The name is cut to the width that is left, so the numeric columns keep their
             // position.
             if (nombre.Length > anchoNombre)
@@ -438,6 +439,7 @@ namespace DaldaDor
                     Context.Buffer.Add(b);
                 }
             }
+            processedBmp.Dispose();
 
             Context.Buffer.Add((byte)'\n');
         }
@@ -563,6 +565,7 @@ namespace DaldaDor
             }
 
             Bitmap bmp = new Bitmap(logo);
+            logo.Dispose();
             // The maximum width is in printer dots and matches the barcode widths. Larger images
             // are scaled down keeping the ratio, so 768x200 becomes 384x100.
             int maxWidth = Context.TicketWidth <= 220 ? 384 : 576;
@@ -589,6 +592,7 @@ namespace DaldaDor
             Context.Buffer.AddRange(bytesImg);
 
             AddPreviewImage(bmp, posicion == 2 ? ThermalAlign.Right : (posicion == 1 ? ThermalAlign.Left : ThermalAlign.Center), Math.Min(Context.TicketWidth - 4, bmp.Width));
+            bmp.Dispose();
             Context.Buffer.Add(0x0A);
         }
 

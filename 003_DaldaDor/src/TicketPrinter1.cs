@@ -64,7 +64,7 @@ namespace DaldaDor
         {
             // ASUMIMOS una fuente monospace (Courier New) de ~7 pixeles por caracter
             // para calcular cuántos caracteres caen en el ancho del ticket.
-            return (int)Math.Ceiling((double)ticketWidth / 7.0);
+            return (int)Math.Floor((double)ticketWidth / 7.0);
         }
 
         private string Truncate(string text, int maxChars)
@@ -138,7 +138,7 @@ namespace DaldaDor
         public void EncabezadoVenta()
         {
             if(GetCharsPerLine() < 35)
-                this.TextoIzquierda("Articulo  Can  P.Unit    Importe");
+                this.TextoIzquierda("Articulo  Can  P.Unit   Importe");
             else
                 this.TextoIzquierda("Articulo        Can    P.Unit    Importe");
         }
@@ -233,7 +233,7 @@ namespace DaldaDor
                         byte[] bytes = Convert.FromBase64String(imagenBase64);
                         using (MemoryStream ms = new MemoryStream(bytes))
                         {
-                            img = Image.FromStream(ms);
+                            using (Image temp = Image.FromStream(ms)) img = new Bitmap(temp);
                         }
                     }
                 }
@@ -244,7 +244,7 @@ namespace DaldaDor
             }
             else
             {
-                try { img = Image.FromFile(ruta); }
+                try { using (Image temp = Image.FromFile(ruta)) img = new Bitmap(temp); }
                 catch (Exception ex)
                 {
                     PrintLog.Write("TicketPrinter1.Logo(): error leyendo logo desde archivo: " + ex.Message);
@@ -286,7 +286,7 @@ namespace DaldaDor
                     Bitmap codigoBarraBitmap = barcodeWriter.Write(cadena);
                     DrawImage(codigoBarraBitmap, ThermalAlign.Center, ticketWidth - 20);
                 }
-                catch (Exception) { }
+                catch (Exception ex) { PrintLog.Write("TicketPrinter1.CodigoBarras(): error generando codigo de barras: " + ex.Message); }
             });
         }
 
@@ -302,7 +302,7 @@ namespace DaldaDor
                     Bitmap codigoBarraBitmap = barcodeWriter.Write(cadena);
                     DrawImage(codigoBarraBitmap, ThermalAlign.Center, 120);
                 }
-                catch (Exception) { }
+                catch (Exception ex) { PrintLog.Write("TicketPrinter1.CodigoQR(): error generando QR: " + ex.Message); }
             });
         }
 
@@ -369,6 +369,7 @@ namespace DaldaDor
 
             RectangleF rect = new RectangleF(0, yPos, ticketWidth, 100);
             g.DrawString(text, font, Brushes.Black, rect, format);
+            format.Dispose();
 
             SizeF size = g.MeasureString(text, font, ticketWidth);
             yPos += (int)size.Height + 5; // Padding inferior
@@ -421,6 +422,8 @@ namespace DaldaDor
                 };
 
                 pd.Print();
+                pd.Dispose();
+                ticket.Dispose();
                 PrintLog.Write("TicketPrinter1.PrintToThermal(): pd.Print() finalizo sin excepcion.");
             }
             catch (Exception ex)

@@ -553,6 +553,7 @@ namespace DaldaDor
             }
             catch (Exception ex)
             {
+                mensaje = ex.Message + " --- " + ex.InnerException + " --- " + sentencia;
                 valorRetorno = false;
             }
             return valorRetorno;
