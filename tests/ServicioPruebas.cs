@@ -162,6 +162,7 @@ namespace Pruebas
             });
             Assert.Equal("0", (string)JObject.Parse(servicio.OrdenComanda(solicitud))["idRespuesta"]);
             Assert.Equal(2L, BaseDePrueba.Valor("SELECT COUNT(*) FROM tblComandas WHERE COD_MESA='M1' AND NUM_COM=1"));
+            Assert.StartsWith(DateTime.Now.ToString("HH:"), BaseDePrueba.Valor("SELECT HORA_COM FROM tblRenMesas WHERE COD_MESA='M1' LIMIT 1").ToString());
             Assert.Equal("2", BaseDePrueba.Valor("SELECT NUM_COM FROM tblMesas WHERE COD_MESA='M1'").ToString());
 
             string cocina = Impreso("CocinaPrueba"), barra = Impreso("BarraPrueba");
@@ -233,6 +234,13 @@ namespace Pruebas
             Assert.Equal(116m, (decimal)platillos[0]["precio"]);
             Assert.Equal(29m, (decimal)platillos[1]["precio"]);
             Assert.Equal("Tacos", (string)JArray.Parse(servicio.ListaCartas())[0]["Grupos"][0]["descripcion"]);
+        }
+
+        [Fact]
+        public void ListaCartasRespondeAunqueSuBitacoraEsteOcupada()
+        {
+            using (new FileStream(@"C:\temp\ListaCarta.txt", FileMode.Create, FileAccess.Write, FileShare.None))
+                Assert.Equal("Tacos", (string)JArray.Parse(servicio.ListaCartas())[0]["Grupos"][0]["descripcion"]);
         }
 
         [Fact]

@@ -429,7 +429,7 @@ namespace PS_PagoCuenta
                 var tools = JsonConvert.DeserializeObject<clsRespuestaBusquedaRepartidor>(json);
                 this.Mensaje = tools.Mensaje;
                 this.Codigo = tools.Codigo;
-                // Repartidor is not copied, so it is null after construction from a string.
+                this.Repartidor = tools.Repartidor;
                 this.Folios = tools.Folios;
             }
         }

@@ -260,7 +260,7 @@ namespace PS_PagoCuenta
 
 
             JSONresult = JsonConvert.SerializeObject(CartaList);
-            File.WriteAllText(@"C:\temp\ObtenerCartasR.txt", JSONresult);
+            GuardaBitacora(@"C:\temp\ObtenerCartasR.txt", JSONresult);
             return JSONresult;
         }
 
@@ -343,7 +343,7 @@ namespace PS_PagoCuenta
             }
             string JSONresult = JsonConvert.SerializeObject(GruposList);
 
-            File.WriteAllText(@"C:\temp\ListaCartaR.txt", JSONresult);
+            GuardaBitacora(@"C:\temp\ListaCartaR.txt", JSONresult);
 
             return JSONresult;
         }
@@ -376,7 +376,7 @@ namespace PS_PagoCuenta
                 Respuesta.Mensaje = "No existe la mesa con el código " + idMesa;
             }
             string serializedResult = Newtonsoft.Json.JsonConvert.SerializeObject(Respuesta);
-            File.WriteAllText(@"C:\temp\BuscaMesaR.txt", serializedResult);
+            GuardaBitacora(@"C:\temp\BuscaMesaR.txt", serializedResult);
             return serializedResult;
         }
 
@@ -387,7 +387,7 @@ namespace PS_PagoCuenta
         /// <returns></returns>
         public string ActualizaReferencia(string json)
         {
-            File.WriteAllText(@"C:\temp\ActualizaReferencia.txt", json);
+            GuardaBitacora(@"C:\temp\ActualizaReferencia.txt", json);
             string sqlSelect = "";
             string mensaje = "";
             string codigo = "0";
@@ -441,7 +441,7 @@ namespace PS_PagoCuenta
 
             }
             string serializedResult = Newtonsoft.Json.JsonConvert.SerializeObject(respuesta);
-            File.WriteAllText(@"C:\temp\ActualizaReferenciaR.txt", serializedResult);
+            GuardaBitacora(@"C:\temp\ActualizaReferenciaR.txt", serializedResult);
             return serializedResult;
         }
         /// <summary>
@@ -451,7 +451,7 @@ namespace PS_PagoCuenta
         /// <returns></returns>
         public string BuscaCliente(string json)
         {
-            File.WriteAllText(@"C:\temp\BuscaCliente.txt", json);
+            GuardaBitacora(@"C:\temp\BuscaCliente.txt", json);
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-MX", false);
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("es-MX", false);
             String sqlSelect = "";
@@ -504,13 +504,13 @@ namespace PS_PagoCuenta
                 respuesta.DatosCliente = datosClienteSalida;
             }
             string serializedResult = Newtonsoft.Json.JsonConvert.SerializeObject(respuesta);
-            File.WriteAllText(@"C:\temp\BuscaClienteR.txt", serializedResult);
+            GuardaBitacora(@"C:\temp\BuscaClienteR.txt", serializedResult);
             return serializedResult;
         }
 
         public string GuardaCliente(string json)
         {
-            File.WriteAllText(@"C:\temp\GuardaCliente.txt", json);
+            GuardaBitacora(@"C:\temp\GuardaCliente.txt", json);
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-MX", false);
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("es-MX", false);
             String sqlSelect = "";
@@ -564,7 +564,7 @@ namespace PS_PagoCuenta
         }
         public string ConsultaPedidos(string json)
         {
-            File.WriteAllText(@"C:\temp\ConsultaPedidosPeticion.txt", json);
+            GuardaBitacora(@"C:\temp\ConsultaPedidosPeticion.txt", json);
             string sqlSelect = "";
             string mensaje = "";
             string codigo = "0";
@@ -682,14 +682,14 @@ namespace PS_PagoCuenta
             }
             
             string serializedResult = Newtonsoft.Json.JsonConvert.SerializeObject(respuesta);
-            File.WriteAllText(@"C:\temp\ConsultaRespuesta.txt", serializedResult);
+            GuardaBitacora(@"C:\temp\ConsultaRespuesta.txt", serializedResult);
             return serializedResult;
         }
 
 
         public string BuscaTransaccion(string json)
         {
-            File.WriteAllText(@"C:\temp\BuscaTransaccionPeticion.txt", json);
+            GuardaBitacora(@"C:\temp\BuscaTransaccionPeticion.txt", json);
             clsBaseDatos objBD = new clsBaseDatos();
             clsBuscaTransasccion datos = new clsBuscaTransasccion(json);
             PS_PagoCuenta.PSServicio.PSServiciosClient psServicios = new PS_PagoCuenta.PSServicio.PSServiciosClient();
@@ -706,7 +706,7 @@ namespace PS_PagoCuenta
                 rslt = e.Message;
             }
            
-            File.WriteAllText(@"C:\temp\BuscaTransaccionRespuesta.txt", rslt);
+            GuardaBitacora(@"C:\temp\BuscaTransaccionRespuesta.txt", rslt);
             return rslt;
         }
 

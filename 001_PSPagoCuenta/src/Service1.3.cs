@@ -18,7 +18,7 @@ namespace PS_PagoCuenta
     {
         public string GeneraPedido(string json)
         {
-            File.WriteAllText(@"C:\temp\GeneraPedido.txt", json);
+            GuardaBitacora(@"C:\temp\GeneraPedido.txt", json);
             string codigo = "0";
             string Mensaje = "";
             string folio = "";
@@ -219,7 +219,7 @@ namespace PS_PagoCuenta
                         decimal dImporteFinal = item.Precio - DPrecios.ImpuestoEnImporte;
                         if (DPrecios.PorcentajeImpuesto1 + DPrecios.PorcentajeImpuesto2 > 0)
                         {
-                            if (DPrecios.Impuesto1Gravable || DPrecios.PorcentajeImpuesto2 == 0)
+                            if (!DPrecios.Impuesto1Gravable || DPrecios.PorcentajeImpuesto2 == 0)
                             {
                                 dImporteFinal = dImporteFinal / (1 + (DPrecios.PorcentajeImpuesto1 + DPrecios.PorcentajeImpuesto2) / 100);
                             }
@@ -234,7 +234,10 @@ namespace PS_PagoCuenta
                             "COD_RUTA, NUM_REN, NOTAS, IMP0_ART) " +
                             "VALUES('" + ssql + "', '" + EscapaTexto(item.Codigo) + "', '" + EscapaTexto(item.Unidad) + "', " + item.Cantidad + ", " + dImporteFinal + ", 0, " + item.Precio + ", " +
                             "" + dPorImp + ", " + dTipoImp + ", " + sImp + ", 5, '" + sRUTA_CTE + "', " + item.NumPartida + ",'" + EscapaTexto(item.Notas) + "',0)";
-                        ObjDB.ejecuta(sql);
+                        if (!ObjDB.ejecuta(sql))
+                        {
+                            throw new Exception(ObjDB.mensaje);
+                        }
                     }
                     folio = ssql;
 
@@ -327,7 +330,7 @@ namespace PS_PagoCuenta
                 Res.Mensaje = Mensaje;
                 Res.Folio = folio;
             }
-            File.WriteAllText(@"C:\temp\JsonPedidoREspuesta.txt", JsonConvert.SerializeObject(Res));
+            GuardaBitacora(@"C:\temp\JsonPedidoREspuesta.txt", JsonConvert.SerializeObject(Res));
             return JsonConvert.SerializeObject(Res);
         }
 
@@ -739,7 +742,7 @@ namespace PS_PagoCuenta
                 Res.Codigo = codigo;
                 Res.Mensaje = Mensaje;
             }
-            File.WriteAllText(@"C:\temp\CAncelarR.txt", sTextoSQL);
+            GuardaBitacora(@"C:\temp\CAncelarR.txt", sTextoSQL);
             return JsonConvert.SerializeObject(Res);
         }
     }

@@ -525,7 +525,7 @@ namespace PS_PagoCuenta
             String json = Newtonsoft.Json.JsonConvert.SerializeObject(listaCartas);
 
 
-            System.IO.File.WriteAllText(@"C:\temp\ListaCarta.txt", json);
+            GuardaBitacora(@"C:\temp\ListaCarta.txt", json);
             return json;
         }
     
@@ -554,7 +554,7 @@ namespace PS_PagoCuenta
             String json = Newtonsoft.Json.JsonConvert.SerializeObject(Respuesta);
 
 
-            System.IO.File.WriteAllText(@"C:\temp\ListaCuentaR.txt", json);
+            GuardaBitacora(@"C:\temp\ListaCuentaR.txt", json);
             return json;
         }
     
@@ -655,7 +655,7 @@ namespace PS_PagoCuenta
             Respuesta.Listas = listaModificables;
             String json = Newtonsoft.Json.JsonConvert.SerializeObject(Respuesta);
 
-            System.IO.File.WriteAllText(@"C:\temp\Esctructuramodificadires.txt", json);
+            GuardaBitacora(@"C:\temp\Esctructuramodificadires.txt", json);
 
             return json;
         }

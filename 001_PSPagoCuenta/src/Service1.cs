@@ -70,7 +70,7 @@ namespace PS_PagoCuenta
                 clsRespuestaValida.pagoParaRecoger = System.Configuration.ConfigurationSettings.AppSettings["pagoParaRecoger"].ToString();
                 clsRespuestaValida.pagoEnMesa = System.Configuration.ConfigurationSettings.AppSettings["pagoEnMesa"].ToString();
             }
-            File.WriteAllText(@"C:\temp\Valida.txt", JsonConvert.SerializeObject(clsRespuestaValida));
+            GuardaBitacora(@"C:\temp\Valida.txt", JsonConvert.SerializeObject(clsRespuestaValida));
             return JsonConvert.SerializeObject(clsRespuestaValida);
         }
 
@@ -246,7 +246,7 @@ namespace PS_PagoCuenta
             clsLoginR.descripcion = mensaje;
             clsLoginR.usuario = clsUsuario;
 
-            File.WriteAllText(@"C:\temp\Valida.txt", JsonConvert.SerializeObject(clsLoginR, Formatting.Indented));
+            GuardaBitacora(@"C:\temp\Valida.txt", JsonConvert.SerializeObject(clsLoginR, Formatting.Indented));
             return JsonConvert.SerializeObject(clsLoginR, Formatting.Indented);
 
         }
@@ -415,15 +415,15 @@ namespace PS_PagoCuenta
                     maxOrden = "1";
                 }
                 maxOrdenint = Convert.ToInt32(maxOrden);
-                renFolPos += maxOrdenint;
+                renFolPos = 1 + maxOrdenint;
 
                 nota = Regex.Replace(c.NOTA, @"(?<!\r)\n", "\r\n");
 
                 Dictionary<string, object> parametros = new Dictionary<string, object> { { "@COD_MESA", clsComanda.COD_MESA }, { "@DES_PRO", c.DES_PRO },
                     { "@COD_ALM", clsComanda.COD_ALM }, { "@COD_ART", c.COD_ART }, { "@NOTA", nota }, { "@MES_ADJUNTA", clsComanda.MES_ADJUNTA },
                     { "@NUM_CTA", c.NUM_CTA }, { "@ALM_MP", clsComanda.ALM_MP } };
-                _devuelveArt = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values (@COD_MESA, @DES_PRO, " + _CAN_PRO + ", " + precio + ", '" + vrBA1_PP1.UnidadActual + "',  " + (Convert.ToDecimal(_CAN_PRO) * precio) + ", " + vrBA1_PP1.PrecioSinImpuestos + ", " + vrBA1_PP1.PorcentajeImpuesto1 + ", " + vrBA1_PP1.PorcentajeImpuesto2 + ", '" + vendedorPrincipal + "', @COD_ALM, " + vrBA1_PP1.DescuentoAplicadoAlPrecio + ", 0, @COD_ART, 0, " + renglon + ",  " + numeroComanda + ", " + area + ", @NOTA, 'PUBLIC', " + vrBA1_PP1.ImpuestoEnImporte + ", @MES_ADJUNTA,  @NUM_CTA, @ALM_MP, '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("hh:mm:ss") + "', 0, 0, 0); ";
-                _insertarArt = _devuelveArt + " INSERT INTO tblComandas (COD_MESA, FOLIO, CAN_ART, COD1_ART, MOD_ART, NUM_COM, COD_AIM, NOTA_COM, NUM_CTA, PREP_ART, ORD_COM, ORIGEN, NUM_REN, MESA_ADJ, HORA_REG) values (@COD_MESA, '', " + _CAN_PRO + ", @COD_ART, 0, " + numeroComanda + ", " + area + ", @NOTA,  @NUM_CTA,0, " + renFolPos + ", 1, " + renglon + ", @MES_ADJUNTA,'" + DateTime.Now.ToString("hh:mm") + "'); ";
+                _devuelveArt = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values (@COD_MESA, @DES_PRO, " + _CAN_PRO + ", " + precio + ", '" + vrBA1_PP1.UnidadActual + "',  " + (Convert.ToDecimal(_CAN_PRO) * precio) + ", " + vrBA1_PP1.PrecioSinImpuestos + ", " + vrBA1_PP1.PorcentajeImpuesto1 + ", " + vrBA1_PP1.PorcentajeImpuesto2 + ", '" + vendedorPrincipal + "', @COD_ALM, " + vrBA1_PP1.DescuentoAplicadoAlPrecio + ", 0, @COD_ART, 0, " + renglon + ",  " + numeroComanda + ", " + area + ", @NOTA, 'PUBLIC', " + vrBA1_PP1.ImpuestoEnImporte + ", @MES_ADJUNTA,  @NUM_CTA, @ALM_MP, '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("HH:mm:ss") + "', 0, 0, 0); ";
+                _insertarArt = _devuelveArt + " INSERT INTO tblComandas (COD_MESA, FOLIO, CAN_ART, COD1_ART, MOD_ART, NUM_COM, COD_AIM, NOTA_COM, NUM_CTA, PREP_ART, ORD_COM, ORIGEN, NUM_REN, MESA_ADJ, HORA_REG) values (@COD_MESA, '', " + _CAN_PRO + ", @COD_ART, 0, " + numeroComanda + ", " + area + ", @NOTA,  @NUM_CTA,0, " + renFolPos + ", 1, " + renglon + ", @MES_ADJUNTA,'" + DateTime.Now.ToString("HH:mm") + "'); ";
 
                 if (c.Modificadores.Count > 0) //Modificadores
                 {
@@ -546,6 +546,20 @@ namespace PS_PagoCuenta
 
         }
         #endregion
+
+        /// <summary>
+        /// Escribe la bitácora de una petición; si el archivo no se puede escribir la petición sigue su curso.
+        /// </summary>
+        private static void GuardaBitacora(string archivo, string texto)
+        {
+            try
+            {
+                File.WriteAllText(archivo, texto);
+            }
+            catch (IOException)
+            {
+            }
+        }
 
         private static string EscaparSql(string valor)
         {

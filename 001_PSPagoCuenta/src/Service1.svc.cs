@@ -58,14 +58,14 @@ namespace PS_PagoCuenta
                 prod = 1 + orden;
                 not = System.Text.RegularExpressions.Regex.Replace(item.NOTA, @"(?<!\r)\n", "\r\n");
                 sSql__ = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values ('"
-                    + EscaparSql(cmd.COD_MESA) + "', '" + EscaparSql(item.DES_PRO) + "', " + cantidad__ + ", " + cant2Vender + ", '" + dp.UnidadActual + "',  " + Convert.ToDecimal(cantidad__) * cant2Vender + ", " + dp.PrecioSinImpuestos + ", " + dp.PorcentajeImpuesto1 + ", " + dp.PorcentajeImpuesto2 + ", '" + VENDEDOR + "', '" + EscaparSql(cmd.COD_ALM) + "', " + dp.DescuentoAplicadoAlPrecio + ", 0, '" + EscaparSql(item.COD_ART) + "', 0, " + renglon + ",  " + comanda + ", " + COD_AIM + ", '" + EscaparSql(not) + "', 'PUBLIC', " + dp.ImpuestoEnImporte + ", '" + EscaparSql(cmd.MES_ADJUNTA) + "', '" + EscaparSql(NumCta) + "', '" + EscaparSql(cmd.ALM_MP) + "', '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("hh:mm:ss") + "', 0, 0, 0); ";
+                    + EscaparSql(cmd.COD_MESA) + "', '" + EscaparSql(item.DES_PRO) + "', " + cantidad__ + ", " + cant2Vender + ", '" + dp.UnidadActual + "',  " + Convert.ToDecimal(cantidad__) * cant2Vender + ", " + dp.PrecioSinImpuestos + ", " + dp.PorcentajeImpuesto1 + ", " + dp.PorcentajeImpuesto2 + ", '" + VENDEDOR + "', '" + EscaparSql(cmd.COD_ALM) + "', " + dp.DescuentoAplicadoAlPrecio + ", 0, '" + EscaparSql(item.COD_ART) + "', 0, " + renglon + ",  " + comanda + ", " + COD_AIM + ", '" + EscaparSql(not) + "', 'PUBLIC', " + dp.ImpuestoEnImporte + ", '" + EscaparSql(cmd.MES_ADJUNTA) + "', '" + EscaparSql(NumCta) + "', '" + EscaparSql(cmd.ALM_MP) + "', '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("HH:mm:ss") + "', 0, 0, 0); ";
 
                 qry = sSql__;
                 if (item.Modificadores.Count == 0)
                 {
                     SComandas = qry
                 + " INSERT INTO tblComandas (COD_MESA, FOLIO, CAN_ART, COD1_ART, MOD_ART, NUM_COM, COD_AIM, NOTA_COM, NUM_CTA, PREP_ART, ORD_COM, ORIGEN, NUM_REN, MESA_ADJ, HORA_REG) values ('"
-                    + EscaparSql(cmd.COD_MESA) + "', '', " + cantidad__ + ", '" + EscaparSql(item.COD_ART) + "', 0, " + comanda + ", " + COD_AIM + ", '" + EscaparSql(not) + "', '" + EscaparSql(NumCta) + "',0, " + prod + ", 1, " + renglon + ", '" + EscaparSql(cmd.MES_ADJUNTA) + "','" + DateTime.Now.ToString("hh:mm") + "'); ";
+                    + EscaparSql(cmd.COD_MESA) + "', '', " + cantidad__ + ", '" + EscaparSql(item.COD_ART) + "', 0, " + comanda + ", " + COD_AIM + ", '" + EscaparSql(not) + "', '" + EscaparSql(NumCta) + "',0, " + prod + ", 1, " + renglon + ", '" + EscaparSql(cmd.MES_ADJUNTA) + "','" + DateTime.Now.ToString("HH:mm") + "'); ";
                 }
                 else
                 {

@@ -212,7 +212,7 @@ namespace PS_PagoCuenta
                             codigoArt_,//#10 COD_ART
                             des_art,//#11 DES_ART
                             "0",//#12 DESC_ADI
-                            (Convert.ToDecimal(impEntero) * Convert.ToDecimal(cantidad_)).ToString(),//#13 IMP_EXENTO
+                            impEntero,//#13 IMP_EXENTO
                             impues_negativo,//14 IMP_GRAVABLE
                             precUnidSin,//15 PRECIO_IVA
                             bd.stringValor("SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscaparTexto(codigoArt_) + "'"),//16 RESTRINGE_PUNTO
@@ -250,6 +250,7 @@ namespace PS_PagoCuenta
             catch (Exception es)
             {
                 string val1 = es.Message;
+                return "";
             }
             finally
             {
@@ -472,7 +473,7 @@ namespace PS_PagoCuenta
             int iCodCajaIngresoRetiro = Convert.ToInt32(cajaGeneral);
             string sUsuarioIngresoRetiro = cveccli;
             string sUsuarioAutorizaIngRet = "";
-            string dHoraIngresoRetiro = DateTime.Now.ToString("hh:mm:ss");
+            string dHoraIngresoRetiro = DateTime.Now.ToString("HH:mm:ss");
             string sConceptoGeneral = "OCAJ";
             string sFolioGeneral = "";
             decimal cImporteCargo = 0;
@@ -742,6 +743,7 @@ namespace PS_PagoCuenta
                     break;
             }
             sCampoValidacion = "";
+            sCodigoPpalArticulo = EscaparTexto(CodigoPrincipalArticulo(CodigoDeArticulo));
             switch (OpcionDeValidacion)
             {
                 case PSValidacionDeArticulo.Existe:
@@ -1011,7 +1013,7 @@ namespace PS_PagoCuenta
             bEsProducto = true;
             sFecHoy = GenerarFecha(dFecha);
             fecReg = GenerarFecha(DateTime.Now.ToString("yyyyMMdd"));
-            sHoraReg = GenerarFecha(DateTime.Now.ToString("hh:mm:ss"));
+            sHoraReg = GenerarFecha(DateTime.Now.ToString("HH:mm:ss"));
             if (sFolioVR.Length > 0)
             {
                 sFolioNV = sFolioVR;
@@ -1054,7 +1056,17 @@ namespace PS_PagoCuenta
                     {
                         MovimientoValido = true;
                     }
+                    else
+                    {
+                        mensaje = "No se pudo grabar la nota de venta " + sFolioNV;
+                        return;
+                    }
                     FolioNV = sFolioNV;
+                }
+                else if (sFolioVR.Length > 0)
+                {
+                    mensaje = "El folio " + sFolioVR + " ya existe";
+                    return;
                 }
                 else if (iContador >= 40 && !MovimientoValido)
                 {
@@ -1127,7 +1139,7 @@ namespace PS_PagoCuenta
                     PedCosto = drLocal[24].ToString();
                     sAduana_ = drLocal[25].ToString();
                     iFecha_ = drLocal[26].ToString();
-                    iFecha_ = "";
+                    iFecha_ = GenerarFecha(iFecha_);
                 }
                 if (Convert.ToInt32(drLocal[24].ToString()) > 0)
                 {
@@ -1177,6 +1189,7 @@ namespace PS_PagoCuenta
                 cEquivalencia = 1;
                 cPrecioUnitario = 0;
                 cCosUndBase = 0;
+                cCosPEPS = 0;
                 bEsProducto = true;
                 bPaquetePromocion = false;
                 if (ValidarArticulo(sCodigoArt_, PSValidacionDeArticulo.EsPaquetePromocion))
@@ -1228,7 +1241,7 @@ namespace PS_PagoCuenta
                     iCodMonedaArt = Convert.ToInt32(rstCaract.Rows[0]["COD_MON"].ToString());
                     cTipoCambioArticulo = Convert.ToDecimal(rstCaract.Rows[0]["TIP_CAM"].ToString());
                     bEsProducto = rstCaract.Rows[0]["ES_SERVICIO"].ToString() == "0";
-                    bManejaCaducidad = rstCaract.Rows[0]["ART_CAD"].ToString().Length > 0 ? false : rstCaract.Rows[0]["ART_CAD"].ToString() == "1";
+                    bManejaCaducidad = rstCaract.Rows[0]["ART_CAD"].ToString().Length > 0 ? rstCaract.Rows[0]["ART_CAD"].ToString() == "1" : false;
                     cCos_Pra = Convert.ToDecimal(rstCaract.Rows[0]["COS_PRO"].ToString());
                     if (bCostoReposicion)
                     {
@@ -1300,11 +1313,11 @@ namespace PS_PagoCuenta
                         else if (!bExiste)
                         {
                             TotCapas = 0;
-                            SalidaPromedioLote(sCodAlmMov, sFolioNV, sCodigoAux, cCantidadTotalXUnidad * cEquivalencia, cCosPEPS, ref cNumAsProducto, ref TotCapas, iNumeroPartida);
+                            SalidaPromedioLote(sCodAlmMov, sFolioNV, sCodigoAux, cCantidadTotalXUnidad * cEquivalencia, ref cCosPEPS, ref cNumAsProducto, ref TotCapas, iNumeroPartida);
                             cCantidadSalidaLote = 0;
                             if (TotCapas > 0)
                             {
-                                for (int i = 0; i < cNumAsProducto.Length; i++)
+                                for (int i = 0; i < cNumAsProducto.GetLength(0); i++)
                                 {
                                     if (cNumAsProducto[i, 3] == iNumeroPartida.ToString())
                                     {
@@ -1383,6 +1396,7 @@ namespace PS_PagoCuenta
                         + iFecha_ + ",'" + EscaparTexto(sAduana_) + "','" + EscaparTexto(sCodigoArt_)
                         + "'," + cCanOrigUnidad + ",'" + EscaparTexto(PedCosto) + "'," + (iNumeroPartida + 1) + ");");
                 }
+                iNumeroPartida++;
             } //end for each
 
             //---------------------------------------------------------------------------------
@@ -1418,7 +1432,7 @@ namespace PS_PagoCuenta
             #endregion
         }
 
-        private void SalidaPromedioLote(string CodigoAlmacen, string FolioDeSalida, string sCod1Art, decimal cCantidadSalida, decimal cCosPEPS, ref string[,] sArregloCapas, ref long iTotalCapasLote, int iNumeroDePartida)
+        private void SalidaPromedioLote(string CodigoAlmacen, string FolioDeSalida, string sCod1Art, decimal cCantidadSalida, ref decimal cCosPEPS, ref string[,] sArregloCapas, ref long iTotalCapasLote, int iNumeroDePartida)
         {
             long iNumMov = 0;
             int iCapas = 0;
@@ -1446,7 +1460,7 @@ namespace PS_PagoCuenta
                 CosRef = 0;
                 CosRef = Convert.ToDecimal(drLocal["COS_UNI"].ToString());
                 sNumeroLote = drLocal["NUM_LOT"].ToString();
-                if (drLocal["FEC_CAD"] == null)
+                if (drLocal["FEC_CAD"] != DBNull.Value)
                 {
                     dFechaCaducidad = drLocal["FEC_CAD"].ToString();
                 }
@@ -1919,7 +1933,7 @@ namespace PS_PagoCuenta
                 }
                 else
                 {
-                    codUndBase = rstUndBase.Rows[0]["COD_UND"].ToString();
+                    codUndBase = "";
                     if (drRows["EQV_UND"].ToString() != "0")
                     {
                         cCosPro = Convert.ToDecimal(drRows["COS_PRO"].ToString()) / Convert.ToDecimal(drRows["EQV_UND"].ToString());
@@ -2046,7 +2060,7 @@ namespace PS_PagoCuenta
                 long tempLong;
                 if (!long.TryParse(Folio.Substring(i - 1), out tempLong))
                 {
-                    PosicionNumeros = i + 1;
+                    PosicionNumeros = i;
                     break;
                 }
             }
