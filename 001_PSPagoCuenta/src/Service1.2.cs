@@ -587,6 +587,7 @@ namespace PS_PagoCuenta
                     string estatus = "";
                     foreach (DataRow drDatos in dtDatos.Rows)
                     {
+                        estatus = "";
                         List<clsFoliosPedidosPartidas> partidaList = new List<clsFoliosPedidosPartidas>();
                         DataTable dtPartidas;
                         sqlSelect = "SELECT a.COD1_ART, a.COD_UND, a.PRE_ART, b.DES1_ART, a.CAN_PRE, a.PCIO_UNI, b.ARCHIVO, b.IMGBIT_ART FROm tblRenPedidosRest as a INNER JOIN tblcatarticulos as b ON a.COD1_ART = b.COD1_ART WHERE a.FOL_PED = '" + drDatos["FOL_PED"].ToString() + "';";
@@ -655,8 +656,8 @@ namespace PS_PagoCuenta
                             Total = drDatos["TOT_PED"].ToString(),
                             Partidas = partidaList,
                             CodigoCli= drDatos["COD_CLI"].ToString(),
-                            NombreCli = dtCliente.Rows[0]["NOM_CLI"].ToString(),
-                            MailCli = dtCliente.Rows[0]["MAIL_CLI"].ToString(),
+                            NombreCli = dtCliente.Rows.Count == 0 ? "" : dtCliente.Rows[0]["NOM_CLI"].ToString(),
+                            MailCli = dtCliente.Rows.Count == 0 ? "" : dtCliente.Rows[0]["MAIL_CLI"].ToString(),
                             Tipo = drDatos["TIPO_ENTREGA"].ToString()
                         });
 
@@ -726,6 +727,7 @@ namespace PS_PagoCuenta
                     byte[] convertirByte;
                     imagenOriginal = Image.FromFile(convertir);
                     convertirByte = ConverterDemo(imagenOriginal);
+                    imagenOriginal.Dispose();
                     imgDefaule = Convert.ToBase64String(convertirByte);
 
                     
@@ -735,6 +737,7 @@ namespace PS_PagoCuenta
                 {
                     imagen = Image.FromFile(archivo);
                     byte[] imagenEnByte = ConverterDemo(imagen);
+                    imagen.Dispose();
 
                     if (Convert.ToBase64String(imagenEnByte) != "System.Byte[]")
                     {

@@ -628,7 +628,7 @@ namespace PS_PagoCuenta
             {
                 if (!long.TryParse(Folio.Substring(J - 1), out LongReturn))
                 {
-                    PosicionNumeros = J + 1;
+                    PosicionNumeros = J;
                     break;
                 }
             }

@@ -42,11 +42,11 @@ namespace PS_PagoCuenta
                             "TEL1_CLI, TEL2_CLI FROm tblcatclientes WHERe COD_CLI = '" + fila["COD_CLI"].ToString() + "';";
                         DataTable dtCliente = baseDatos.datatableBD(sqlConsulta);
 
-                        string DatosCliente = "calle: " + dtCliente.Rows[0]["CALL_NUM"].ToString() + "  col: " +
+                        string DatosCliente = dtCliente.Rows.Count == 0 ? "" : "calle: " + dtCliente.Rows[0]["CALL_NUM"].ToString() + "  col: " +
                          dtCliente.Rows[0]["COL_CLI"].ToString() + "  c.p.: " + dtCliente.Rows[0]["COP_CLI"].ToString() +
                          "  tel: " + dtCliente.Rows[0]["TEL1_CLI"].ToString() + "  " ?? "";
 
-                        String NombreCliente = dtCliente.Rows[0]["NOM_CLI"].ToString();
+                        String NombreCliente = dtCliente.Rows.Count == 0 ? "" : dtCliente.Rows[0]["NOM_CLI"].ToString();
 
                         switch (fila["STS_PED"].ToString())
                         {
@@ -200,11 +200,11 @@ namespace PS_PagoCuenta
                                             "TEL1_CLI, TEL2_CLI FROm tblcatclientes WHERe COD_CLI = '" + fila["COD_CLI"].ToString() + "';";
                                         DataTable dtCliente = baseDatos.datatableBD(sqlConsulta);
 
-                                        string DatosCliente = "calle: " + dtCliente.Rows[0]["CALL_NUM"].ToString() + "  col: " +
+                                        string DatosCliente = dtCliente.Rows.Count == 0 ? "" : "calle: " + dtCliente.Rows[0]["CALL_NUM"].ToString() + "  col: " +
                                          dtCliente.Rows[0]["COL_CLI"].ToString() + "  c.p.: " + dtCliente.Rows[0]["COP_CLI"].ToString() +
                                          "  tel: " + dtCliente.Rows[0]["TEL1_CLI"].ToString() + "  " ?? "";
 
-                                        String NombreCliente = dtCliente.Rows[0]["NOM_CLI"].ToString();
+                                        String NombreCliente = dtCliente.Rows.Count == 0 ? "" : dtCliente.Rows[0]["NOM_CLI"].ToString();
 
                                         switch (fila["STS_PED"].ToString())
                                         {

@@ -504,14 +504,14 @@ namespace PS_PagoCuenta
                 rstArregloTicket rArreglo = new rstArregloTicket
                 {
                     COD1_PAQ = recModif == true ? c.COD_ART.ToString() : "",
-                    CANT_ART = c.CAN_PRO.ToString(),
+                    CANT_ART = _CAN_PRO,
                     COD1_ART = c.COD_ART,
                     DES_ART = c.DES_PRO,
                     COD_UNI = vrBA1_PP1.UnidadActual,
                     PREC_UNI = vrBA1_PP1.PrecioSinImpuestos.ToString(),
                     PCIO_VEN = vrBA1_PP1.PrecioConImpuestos.ToString(),
                     POR_DES = vrBA1_PP1.DescuentoAplicadoAlPrecio.ToString(),
-                    IMPO_REN = (Convert.ToDecimal(c.CAN_PRO) * vrBA1_PP1.PrecioConImpuestos).ToString(),
+                    IMPO_REN = (Convert.ToDecimal(_CAN_PRO) * vrBA1_PP1.PrecioConImpuestos).ToString(),
                     RENGLON = renglon.ToString(),
                     IMPTO_IMP = vrBA1_PP1.ImpuestoEnImporte.ToString(),
                     COD_AIMP = area,

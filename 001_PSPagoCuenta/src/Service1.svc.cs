@@ -158,14 +158,14 @@ namespace PS_PagoCuenta
                         listaComanda.Add(new rstArregloTicket
                     {
                         COD1_PAQ = BIMP ? item.COD_ART.ToString() : "",
-                        CANT_ART = item.CAN_PRO.ToString(),
+                        CANT_ART = cantidad__,
                         COD1_ART = item.COD_ART,
                         DES_ART = item.DES_PRO,
                         COD_UNI = dp.UnidadActual,
                         PREC_UNI = dp.PrecioSinImpuestos.ToString(),
                         PCIO_VEN = dp.PrecioConImpuestos.ToString(),
                         POR_DES = dp.DescuentoAplicadoAlPrecio.ToString(),
-                        IMPO_REN = (Convert.ToDecimal(item.CAN_PRO) * dp.PrecioConImpuestos).ToString(),
+                        IMPO_REN = (Convert.ToDecimal(cantidad__) * dp.PrecioConImpuestos).ToString(),
                         RENGLON = renglon.ToString(),
                         IMPTO_IMP = dp.ImpuestoEnImporte.ToString(),
                         COD_AIMP = COD_AIM,

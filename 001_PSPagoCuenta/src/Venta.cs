@@ -1535,7 +1535,7 @@ namespace PS_PagoCuenta
             //Procesar capas
             rstCapasDeCostos.DefaultView.Sort = "COD1_ART, NUM_MOV";
 
-            foreach (DataRow drLocal in rstCapasDeCostos.Rows)
+            foreach (DataRowView drLocal in rstCapasDeCostos.DefaultView)
             {
                 if (CosRef >= cCantidadSalida)
                 {

@@ -289,7 +289,7 @@ namespace PS_PagoCuenta
         
         /// <summary>
         /// Returns the first column of the last row read as text, or "" when no row comes back or
-        /// an error occurs.
+        /// an error occurs; on error the message goes to mensaje.
         /// </summary>
         public string stringValor(string sentencia)
         {
@@ -330,9 +330,10 @@ namespace PS_PagoCuenta
                         valor = leeDatos.GetValue(0).ToString();
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
                     valor = "";
+                    mensaje = e.Message + " --- " + e.InnerException + " --- " + sentencia;
                 }
                 finally
                 {                    
@@ -392,8 +393,8 @@ namespace PS_PagoCuenta
         }
 
         /// <summary>
-        /// Native MySQL counterpart of stringValor with the same last-row rule; errors are
-        /// swallowed and return "".
+        /// Native MySQL counterpart of stringValor with the same last-row rule; errors return ""
+        /// and their message goes to mensaje.
         /// </summary>
         private string stringMy(string sentencia)
         {
@@ -433,8 +434,9 @@ namespace PS_PagoCuenta
                     connection.Dispose();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                mensaje = e.Message + "  ----  " + e.Source;
             }
 
             return valor;
@@ -442,8 +444,7 @@ namespace PS_PagoCuenta
 
         /// <summary>
         /// Executes a write through ExecuteReader on a fresh native connection and returns true
-        /// when nothing throws. Errors are not copied to mensaje, so ejecuta leaves the statement
-        /// text there on both outcomes.
+        /// when nothing throws. On failure mensaje gets the error text followed by the statement.
         /// </summary>
         private bool Guarda(string sentencia, Dictionary<string, object> parametros = null)
         {
@@ -492,8 +493,9 @@ namespace PS_PagoCuenta
                 }
                 datos = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                mensaje = e.Message + " --- " + e.InnerException + " --- " + sentencia;
                 datos = false;
             }
             return datos;

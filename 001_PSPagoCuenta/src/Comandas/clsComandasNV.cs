@@ -32,21 +32,12 @@ namespace PS_PagoCuenta.Comandas
         [System.Xml.Serialization.XmlArray(ElementName = "Listas")]
         [System.Xml.Serialization.XmlArrayItem(ElementName = "Listas")]
         public List<ListaComandaArticulos> Listas { get; set; }
-        /// <summary>
-        /// An XmlArray attribute on a string property; XmlSerializer rejects array attributes on
-        /// non-collection members when building a serializer for this type.
-        /// </summary>
         [DataMember(Name = "numCaj")]
-        [System.Xml.Serialization.XmlArray(ElementName = "numCaj")]
-        [System.Xml.Serialization.XmlArrayItem(ElementName = "numCaj")]
+        [System.Xml.Serialization.XmlElement("numCaj")]
         public string numCaj { get; set; }
 
-        /// <summary>
-        /// Pago is a single object, not a list, even though it is marked as an XmlArray.
-        /// </summary>
         [DataMember(Name = "Pago")]
-        [System.Xml.Serialization.XmlArray(ElementName = "Pago")]
-        [System.Xml.Serialization.XmlArrayItem(ElementName = "Pago")]
+        [System.Xml.Serialization.XmlElement("Pago")]
         public Pago Pago { get; set; }
     }
     /// <summary>
