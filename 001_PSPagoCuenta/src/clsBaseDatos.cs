@@ -104,6 +104,33 @@ namespace PS_PagoCuenta
 
         }
 
+        /// <summary>
+        /// True when the queries go through the native MySQL connection: a MySQL connection string
+        /// that is not a DSN, as the constructor set it up.
+        /// </summary>
+        private static bool UsaMySQLNativo()
+        {
+            return tipo == "MySQL" && cxnBD.Substring(0, 3).ToUpper() != "DSN";
+        }
+
+        /// <summary>
+        /// Adds the statement's values by name; a null value is written as empty text.
+        /// </summary>
+        private static void AgregaParametros(DbCommand comando, Dictionary<string, object> parametros)
+        {
+            if (parametros == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, object> parametro in parametros)
+            {
+                DbParameter dbParametro = comando.CreateParameter();
+                dbParametro.ParameterName = parametro.Key;
+                dbParametro.Value = parametro.Value ?? "";
+                comando.Parameters.Add(dbParametro);
+            }
+        }
+
         private void abreConexion()
         {
 
@@ -153,7 +180,7 @@ namespace PS_PagoCuenta
         /// Runs a non-query statement and returns true on success. mensaje holds the statement, or
         /// on failure the error text followed by the statement. An empty string returns false
         /// without touching the database. parametros, when given, holds the statement's values by
-        /// name (@NAME); a null value is written as empty text.
+        /// name (@NAME).
         /// </summary>
         public bool ejecuta(string cadena, Dictionary<string, object> parametros = null)
         {
@@ -162,9 +189,8 @@ namespace PS_PagoCuenta
 
             if (cadena.Length > 0)
             {
-                // A MySQL connection string that does not start with "DSN" is routed through the
-                // native MySQL path in Guarda, as the constructor set it up.
-                if (tipo == "MySQL" && cxnBD.Substring(0, 3).ToUpper() != "DSN")
+                // The native MySQL path writes through Guarda.
+                if (UsaMySQLNativo())
                 {
                     ejecuta = Guarda(cadena, parametros);
                 }
@@ -185,13 +211,7 @@ namespace PS_PagoCuenta
                     } 
 
                     comando.CommandText = cadena;
-                    foreach (KeyValuePair<string, object> parametro in parametros ?? new Dictionary<string, object>())
-                    {
-                        DbParameter dbParametro = comando.CreateParameter();
-                        dbParametro.ParameterName = parametro.Key;
-                        dbParametro.Value = parametro.Value ?? "";
-                        comando.Parameters.Add(dbParametro);
-                    }
+                    AgregaParametros(comando, parametros);
                     try
                     {
                         
@@ -228,7 +248,7 @@ namespace PS_PagoCuenta
             {
                 mensaje = cxnBD;
 
-                if (tipo == "MySQL" && cxnBD.Substring(0, 3).ToUpper() != "DSN")
+                if (UsaMySQLNativo())
                 {
 
                     tabla = DatosDataTableMysql(sentencia);
@@ -295,7 +315,7 @@ namespace PS_PagoCuenta
         {
             string valor = "";
 
-            if (tipo == "MySQL" && cxnBD.Substring(0, 3).ToUpper() != "DSN")
+            if (UsaMySQLNativo())
             {
 
                 valor = stringMy(sentencia);
@@ -446,7 +466,7 @@ namespace PS_PagoCuenta
         /// Executes a write through ExecuteReader on a fresh native connection and returns true
         /// when nothing throws. On failure mensaje gets the error text followed by the statement.
         /// </summary>
-        private bool Guarda(string sentencia, Dictionary<string, object> parametros = null)
+        private bool Guarda(string sentencia, Dictionary<string, object> parametros)
         {
 
             bool datos = false;
@@ -471,10 +491,7 @@ namespace PS_PagoCuenta
  
                     var command = new MySqlCommand(sentencia, connection);
                     command.CommandType = CommandType.Text;
-                    foreach (KeyValuePair<string, object> parametro in parametros ?? new Dictionary<string, object>())
-                    {
-                        command.Parameters.AddWithValue(parametro.Key, parametro.Value ?? "");
-                    }
+                    AgregaParametros(command, parametros);
                     command.ExecuteReader();
 
                     if (connection.State == ConnectionState.Open)
