@@ -50,7 +50,7 @@ namespace PS_PagoCuenta
         /// <summary>
         /// Imagen predeterminada en Base64; imagenArt la llena desde el archivo del ajuste "ruta".
         /// </summary>
-        private string imgDefaule = "";
+        private string imgPredeterminada = "";
 
         /// <summary>
         /// Ticket que se arma en la impresora de la caja (ajuste "impresora") hasta CortaTicket. WCF crea
@@ -166,7 +166,7 @@ namespace PS_PagoCuenta
             return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(base64EncodedData));
         }
 
-        private byte[] ConverterDemo(Image imagen)
+        private byte[] ConvierteImagenABytes(Image imagen)
         {
             return (byte[])new ImageConverter().ConvertTo(imagen, typeof(byte[]));
         }
@@ -175,7 +175,7 @@ namespace PS_PagoCuenta
         /// Imprime la comanda recién guardada (listaComanda) una vez por área de impresión, en la
         /// impresora del área (tblAreasImpresion).
         /// </summary>
-        private void tablaParaImprimr(string jsonSolicitud, string comanda, string vendedor)
+        private void tablaParaImprimir(string jsonSolicitud, string comanda, string vendedor)
         {
             clsComandas cmd = JsonConvert.DeserializeObject<clsComandas>(jsonSolicitud);
             dtImprimir = new DataTable();

@@ -300,7 +300,7 @@ namespace PS_PagoCuenta
                         }
                         catch (Exception e)
                         {
-                            img = this.imgDefaule;
+                            img = this.imgPredeterminada;
                         
                         }
                         objPrecios.DevuelvePrecio(clsBaseDatos.cxnBD, ref mensaje, drPlatillo["COD1_ART"].ToString(), 1, "", 1, 0, false, true);
@@ -429,10 +429,10 @@ namespace PS_PagoCuenta
                 }
 
             }
-            catch (Exception caughtException)
+            catch (Exception ex)
             {
                 codigo = "2";
-                mensaje = caughtException.Message;
+                mensaje = ex.Message;
             }
             finally
             {
@@ -491,10 +491,10 @@ namespace PS_PagoCuenta
                 }
 
             }
-            catch (Exception caughtException)
+            catch (Exception ex)
             {
 
-                mensaje = caughtException.Message;
+                mensaje = ex.Message;
                 codigo = "2";
             }
             finally
@@ -555,9 +555,9 @@ namespace PS_PagoCuenta
                 }
 
             }
-            catch (Exception caughtException)
+            catch (Exception ex)
             {
-                string des= caughtException.Message;
+                string des= ex.Message;
                 datosCliente.COD_CLI = "";
             }
             return datosCliente.COD_CLI ;
@@ -669,10 +669,10 @@ namespace PS_PagoCuenta
                 }
 
             }
-            catch (Exception caughtException)
+            catch (Exception ex)
             {
                 codigo = "2";
-                mensaje = caughtException.Message;
+                mensaje = ex.Message;
             }
             finally
             {
@@ -720,15 +720,15 @@ namespace PS_PagoCuenta
             try
             {
 
-                    string convertir = System.Configuration.ConfigurationSettings.AppSettings["ruta"].ToString();
-                if (convertir.Length > 0)
+                    string ruta = System.Configuration.ConfigurationSettings.AppSettings["ruta"].ToString();
+                if (ruta.Length > 0)
                 {
                     Image imagenOriginal;
                     byte[] convertirByte;
-                    imagenOriginal = Image.FromFile(convertir);
-                    convertirByte = ConverterDemo(imagenOriginal);
+                    imagenOriginal = Image.FromFile(ruta);
+                    convertirByte = ConvierteImagenABytes(imagenOriginal);
                     imagenOriginal.Dispose();
-                    imgDefaule = Convert.ToBase64String(convertirByte);
+                    imgPredeterminada = Convert.ToBase64String(convertirByte);
 
                     
                     
@@ -736,7 +736,7 @@ namespace PS_PagoCuenta
                 if (archivo.Length > 0)
                 {
                     imagen = Image.FromFile(archivo);
-                    byte[] imagenEnByte = ConverterDemo(imagen);
+                    byte[] imagenEnByte = ConvierteImagenABytes(imagen);
                     imagen.Dispose();
 
                     if (Convert.ToBase64String(imagenEnByte) != "System.Byte[]")
@@ -745,7 +745,7 @@ namespace PS_PagoCuenta
                     }
                     else
                     {
-                        img = imgDefaule;
+                        img = imgPredeterminada;
                     }
                 }
                 else if (imgbit_art.Length > 0)
@@ -760,7 +760,7 @@ namespace PS_PagoCuenta
                         }
                         else
                         {
-                            img = imgDefaule;
+                            img = imgPredeterminada;
                         }
                     }
                     else
@@ -771,20 +771,20 @@ namespace PS_PagoCuenta
                         }
                         else
                         {
-                            img = imgDefaule;
+                            img = imgPredeterminada;
                         }
                     }
                 }
                 else
                 {
                     
-                        img = imgDefaule;
+                        img = imgPredeterminada;
                     
                 }
             }
-            catch (Exception caughtException)
+            catch (Exception ex)
             {
-                img = imgDefaule;
+                img = imgPredeterminada;
             }
             return img;
         }

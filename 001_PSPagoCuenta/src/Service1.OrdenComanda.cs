@@ -185,7 +185,7 @@ namespace PS_PagoCuenta
                 qry = "UPDATE tblMesas SET NUM_COM = " + (Convert.ToInt32(comanda) + 1) + " WHERE COD_MESA = '" + EscaparSql(cmd.COD_MESA) + "'";
 
                 oBd.ejecuta(qry);
-                tablaParaImprimr(jsonSolicitud, comanda, VENDEDOR);
+                tablaParaImprimir(jsonSolicitud, comanda, VENDEDOR);
             }
 
             clsMensaje cls = new clsMensaje();

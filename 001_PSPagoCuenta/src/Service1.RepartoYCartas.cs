@@ -466,7 +466,7 @@ namespace PS_PagoCuenta
                         }
                         catch (Exception)
                         {
-                            imagen = imgDefaule;
+                            imagen = imgPredeterminada;
                         }
                         //Precio con impuestos incluidos
                         precios.DevuelvePrecio(clsBaseDatos.cxnBD, ref Mensaje, filap["COD1_ART"].ToString(), decimal.One, "", 1, decimal.Zero, false, true);

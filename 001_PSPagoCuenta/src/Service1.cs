@@ -528,7 +528,7 @@ namespace PS_PagoCuenta
 
             if (respuestaComanda == true)
             {
-                tablaParaImprimr(jsonSolicitud, numeroComanda, vendedorPrincipal);
+                tablaParaImprimir(jsonSolicitud, numeroComanda, vendedorPrincipal);
             }
             clsMensaje clsMensaje = new clsMensaje();
 
