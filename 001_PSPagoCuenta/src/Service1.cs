@@ -364,7 +364,7 @@ namespace PS_PagoCuenta
 
             clsComanda = JsonConvert.DeserializeObject<clsComandas>(jsonSolicitud);
 
-            DevuelvePrecios vrBA1_PP1 = new DevuelvePrecios();
+            DevuelvePrecios dp = new DevuelvePrecios();
             clsBaseDatos clsBaseDatos = new clsBaseDatos();
 
             bool respuestaComanda = false;
@@ -387,7 +387,7 @@ namespace PS_PagoCuenta
             foreach (ListaComandaArticulos c in clsComanda.Listas)
             {
 
-                vrBA1_PP1.DevuelvePrecio(clsBaseDatos.cxnBD, ref _sqlstr, c.COD_ART, 1M, "", 1, 0M, false, true);
+                dp.DevuelvePrecio(clsBaseDatos.cxnBD, ref _sqlstr, c.COD_ART, 1M, "", 1, 0M, false, true);
             
                 string _CAN_PRO = "";
 
@@ -422,12 +422,12 @@ namespace PS_PagoCuenta
                 Dictionary<string, object> parametros = new Dictionary<string, object> { { "@COD_MESA", clsComanda.COD_MESA }, { "@DES_PRO", c.DES_PRO },
                     { "@COD_ALM", clsComanda.COD_ALM }, { "@COD_ART", c.COD_ART }, { "@NOTA", nota }, { "@MES_ADJUNTA", clsComanda.MES_ADJUNTA },
                     { "@NUM_CTA", c.NUM_CTA }, { "@ALM_MP", clsComanda.ALM_MP } };
-                _devuelveArt = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values (@COD_MESA, @DES_PRO, " + _CAN_PRO + ", " + precio + ", '" + vrBA1_PP1.UnidadActual + "',  " + (Convert.ToDecimal(_CAN_PRO) * precio) + ", " + vrBA1_PP1.PrecioSinImpuestos + ", " + vrBA1_PP1.PorcentajeImpuesto1 + ", " + vrBA1_PP1.PorcentajeImpuesto2 + ", '" + vendedorPrincipal + "', @COD_ALM, " + vrBA1_PP1.DescuentoAplicadoAlPrecio + ", 0, @COD_ART, 0, " + renglon + ",  " + numeroComanda + ", " + area + ", @NOTA, 'PUBLIC', " + vrBA1_PP1.ImpuestoEnImporte + ", @MES_ADJUNTA,  @NUM_CTA, @ALM_MP, '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("HH:mm:ss") + "', 0, 0, 0); ";
+                _devuelveArt = "INSERT INTO tblRenMesas (COD_MESA, DES_PRO, CAN_PRO, PRE_IVA, COD_UND, IMPORTE, PRE_PRO, TOT_IMP1, TOT_IMP2, VENDEDOR, COD_ALM, DESC_PRO, CANCELADO, COD1_ART, DES_ADI, NUM_REN, NUM_COM, COD_AIM, NOTA_COM, CLI_COM, IMPTO_IMP, MES_ADJ, NUM_CTA, ALM_MP, FECHA_COM, HORA_COM, PROMO_CANT1, PROMO_CANT2, TOT_IMP0) values (@COD_MESA, @DES_PRO, " + _CAN_PRO + ", " + precio + ", '" + dp.UnidadActual + "',  " + (Convert.ToDecimal(_CAN_PRO) * precio) + ", " + dp.PrecioSinImpuestos + ", " + dp.PorcentajeImpuesto1 + ", " + dp.PorcentajeImpuesto2 + ", '" + vendedorPrincipal + "', @COD_ALM, " + dp.DescuentoAplicadoAlPrecio + ", 0, @COD_ART, 0, " + renglon + ",  " + numeroComanda + ", " + area + ", @NOTA, 'PUBLIC', " + dp.ImpuestoEnImporte + ", @MES_ADJUNTA,  @NUM_CTA, @ALM_MP, '" + DateTime.Now.ToString("yyyyMMdd") + "', '" + DateTime.Now.ToString("HH:mm:ss") + "', 0, 0, 0); ";
                 _insertarArt = _devuelveArt + " INSERT INTO tblComandas (COD_MESA, FOLIO, CAN_ART, COD1_ART, MOD_ART, NUM_COM, COD_AIM, NOTA_COM, NUM_CTA, PREP_ART, ORD_COM, ORIGEN, NUM_REN, MESA_ADJ, HORA_REG) values (@COD_MESA, '', " + _CAN_PRO + ", @COD_ART, 0, " + numeroComanda + ", " + area + ", @NOTA,  @NUM_CTA,0, " + renFolPos + ", 1, " + renglon + ", @MES_ADJUNTA,'" + DateTime.Now.ToString("HH:mm") + "'); ";
 
                 if (c.Modificadores.Count > 0) //Modificadores
                 {
-                    _insertarArt = _insertarArt + "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values (@COD_MESA, " + numeroComanda + ", @NUM_CTA, @COD_ART, @COD_ART, 1, " + _CAN_PRO + ", @MES_ADJUNTA, " + renglon + ", '', '" + vrBA1_PP1.UnidadActual + "'); ";
+                    _insertarArt = _insertarArt + "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values (@COD_MESA, " + numeroComanda + ", @NUM_CTA, @COD_ART, @COD_ART, 1, " + _CAN_PRO + ", @MES_ADJUNTA, " + renglon + ", '', '" + dp.UnidadActual + "'); ";
                     Cantidad = 0;
                     string unidad = "";
                     foreach (Modificadores m in c.Modificadores)
@@ -500,20 +500,19 @@ namespace PS_PagoCuenta
                 }
 
 
-                List<rstArregloTicket> li = listaComanda;
                 rstArregloTicket rArreglo = new rstArregloTicket
                 {
                     COD1_PAQ = recModif == true ? c.COD_ART.ToString() : "",
                     CANT_ART = _CAN_PRO,
                     COD1_ART = c.COD_ART,
                     DES_ART = c.DES_PRO,
-                    COD_UNI = vrBA1_PP1.UnidadActual,
-                    PREC_UNI = vrBA1_PP1.PrecioSinImpuestos.ToString(),
-                    PCIO_VEN = vrBA1_PP1.PrecioConImpuestos.ToString(),
-                    POR_DES = vrBA1_PP1.DescuentoAplicadoAlPrecio.ToString(),
-                    IMPO_REN = (Convert.ToDecimal(_CAN_PRO) * vrBA1_PP1.PrecioConImpuestos).ToString(),
+                    COD_UNI = dp.UnidadActual,
+                    PREC_UNI = dp.PrecioSinImpuestos.ToString(),
+                    PCIO_VEN = dp.PrecioConImpuestos.ToString(),
+                    POR_DES = dp.DescuentoAplicadoAlPrecio.ToString(),
+                    IMPO_REN = (Convert.ToDecimal(_CAN_PRO) * dp.PrecioConImpuestos).ToString(),
                     RENGLON = renglon.ToString(),
-                    IMPTO_IMP = vrBA1_PP1.ImpuestoEnImporte.ToString(),
+                    IMPTO_IMP = dp.ImpuestoEnImporte.ToString(),
                     COD_AIMP = area,
                     COMANDA = numeroComanda,
                     NOTAS = c.NOTA,
@@ -522,7 +521,7 @@ namespace PS_PagoCuenta
                     COD1_IMP = _COD_IMP,
                     COD2_IMP = _IMP2_ART
                 };
-                li.Add(rArreglo);
+                listaComanda.Add(rArreglo);
                 renglon++;
             }
 
