@@ -304,7 +304,7 @@ namespace PS_PagoCuenta
                         
                         }
                         objPrecios.DevuelvePrecio(clsBaseDatos.cxnBD, ref mensaje, drPlatillo["COD1_ART"].ToString(), 1, "", 1, 0, false, true);
-                        DataTable dtModificador6 = objBD.datatableBD(" SELECT "
+                        DataTable dtModificador = objBD.datatableBD(" SELECT "
                             + " c.COD1_ART,  "
                                 + "c.ART_PAQ, "
                                 + "d.REC_MODIF "
@@ -313,10 +313,10 @@ namespace PS_PagoCuenta
                                 + " INNER JOIN tblEncPaquetes as d ON c.COD1_ART = d.COD1_PAQ   "
                                 + "WHERE COD1_ART = '" + drPlatillo["COD1_ART"].ToString() + "';");
                         int modificable = 0;
-                        if (dtModificador6.Rows.Count > 0)
+                        if (dtModificador.Rows.Count > 0)
                         {
 
-                            if (dtModificador6.Rows[0]["ART_PAQ"].ToString() != "0" && dtModificador6.Rows[0]["REC_MODIF"].ToString() != "0")
+                            if (dtModificador.Rows[0]["ART_PAQ"].ToString() != "0" && dtModificador.Rows[0]["REC_MODIF"].ToString() != "0")
                             {
                                 modificable = 1;
                             }

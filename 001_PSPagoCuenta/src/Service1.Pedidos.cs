@@ -212,9 +212,9 @@ namespace PS_PagoCuenta
                         decimal dPorImp, dTipoImp;
                         dPorImp = PorImp(item.Codigo, 1);
                         dTipoImp = PorImp(item.Codigo, 2);
-                        string x = "";
+                        string mensajePrecio = "";
                         string sImp = ObjDB.stringValor("SELECT IMPTO_IMP FROM tblUndCosPreArt WHERE COD1_ART = '" + EscapaTexto(item.Codigo) + "' AND COD_UND = '" + EscapaTexto(item.Unidad) + "'");
-                        DPrecios.DevuelvePrecio(clsBaseDatos.cxnBD, ref x, item.Codigo, 1, item.Unidad, 1, 0, false, true);
+                        DPrecios.DevuelvePrecio(clsBaseDatos.cxnBD, ref mensajePrecio, item.Codigo, 1, item.Unidad, 1, 0, false, true);
 
                         decimal dImporteFinal = item.Precio - DPrecios.ImpuestoEnImporte;
                         if (DPrecios.PorcentajeImpuesto1 + DPrecios.PorcentajeImpuesto2 > 0)
