@@ -20,7 +20,7 @@ namespace PS_PagoCuenta
             {
                 // The JSON is parsed into a second instance and its fields are copied one by one,
                 // because a constructor cannot replace this.
-                var Datos = (clsEnvioNV)Newtonsoft.Json.JsonConvert.DeserializeObject<clsEnvioNV>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsEnvioNV>(json);
                 mesa = Datos.mesa;
                 almacen = Datos.almacen;
                 materiaPrima = Datos.materiaPrima;
@@ -59,7 +59,7 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var Datos = (clsEnvio)Newtonsoft.Json.JsonConvert.DeserializeObject<clsEnvio>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsEnvio>(json);
                 mesa = Datos.mesa;
                 almacen = Datos.almacen;
                 materiaPrima = Datos.materiaPrima;
@@ -92,7 +92,7 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var Datos = (clsLista)Newtonsoft.Json.JsonConvert.DeserializeObject<clsLista>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsLista>(json);
                 cuenta = Datos.cuenta;
             }
         }

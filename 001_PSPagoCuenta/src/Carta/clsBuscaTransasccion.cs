@@ -14,7 +14,7 @@ namespace PS_PagoCuenta.Carta
             // A null argument is not caught here and reaches the JSON parser.
             if (json != "")
             {
-                var Datos = (clsBuscaTransasccion)Newtonsoft.Json.JsonConvert.DeserializeObject<clsBuscaTransasccion>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsBuscaTransasccion>(json);
                 NUM_TERMINAL = Datos.NUM_TERMINAL;
                 NUM_TRANSAC = Datos.NUM_TRANSAC;
             }

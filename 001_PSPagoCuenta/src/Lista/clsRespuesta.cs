@@ -13,7 +13,7 @@ namespace PS_PagoCuenta.Lista
         {
             if (json != "")
             {
-                var Datos = (clsRespuesta)Newtonsoft.Json.JsonConvert.DeserializeObject<clsRespuesta>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsRespuesta>(json);
                 codigo = Datos.codigo;
                 mensaje = Datos.mensaje;
             }

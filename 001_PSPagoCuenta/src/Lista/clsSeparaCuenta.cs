@@ -16,7 +16,7 @@ namespace PS_PagoCuenta.Lista
         {
             if (json != "")
             {
-                var Datos = (clsSeparaCuenta)Newtonsoft.Json.JsonConvert.DeserializeObject<clsSeparaCuenta>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsSeparaCuenta>(json);
                 idMesa = Datos.idMesa;
                 // ListasArt stays null if the JSON omits it, so callers must check before
                 // iterating.
@@ -40,7 +40,7 @@ namespace PS_PagoCuenta.Lista
         {
             if (json != "")
             {
-                var Datos = (clsSeparaCuentaListasArt)Newtonsoft.Json.JsonConvert.DeserializeObject<clsSeparaCuentaListasArt>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsSeparaCuentaListasArt>(json);
                 cod_art = Datos.cod_art;
                 num_ren = Datos.num_ren;
                 num_com = Datos.num_com;

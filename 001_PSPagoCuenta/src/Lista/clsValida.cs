@@ -13,7 +13,7 @@ namespace PS_PagoCuenta.Lista
         {
             if (json != "")
             {
-                var Datos = (clsValida)Newtonsoft.Json.JsonConvert.DeserializeObject<clsValida>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsValida>(json);
                 Password = Datos.Password;
             }
         }
@@ -33,7 +33,7 @@ namespace PS_PagoCuenta.Lista
         {
             if (json != "")
             {
-                var Datos = (clsValidaRespuesta)Newtonsoft.Json.JsonConvert.DeserializeObject<clsValidaRespuesta>(json);
+                var Datos = Newtonsoft.Json.JsonConvert.DeserializeObject<clsValidaRespuesta>(json);
                 codigo = Datos.codigo;
                 cod_usu = Datos.cod_usu;
                 mensaje = Datos.mensaje;
