@@ -24,11 +24,11 @@ namespace PS_PagoCuenta
         {
             if ( json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsRespuestaCliente>(json);
-                this.Mensaje = tools.Mensaje;
-                this.Codigo = tools.Codigo;
+                var Datos = JsonConvert.DeserializeObject<clsRespuestaCliente>(json);
+                this.Mensaje = Datos.Mensaje;
+                this.Codigo = Datos.Codigo;
                 // Only these three properties are copied, so any other JSON fields are dropped.
-                this.DatosCliente = tools.DatosCliente;
+                this.DatosCliente = Datos.DatosCliente;
             }
         }
 
@@ -43,17 +43,17 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsCliente>(json);
-                this.COD_CLI = tools.COD_CLI;
-                this.NOM_CLI = tools.NOM_CLI;
-                this.CALL_NUM = tools.CALL_NUM;
-                this.COL_CLI = tools.COL_CLI;
-                this.TEL1_CLI = tools.TEL1_CLI;
-                this.RFC_CLI = tools.RFC_CLI;
-                this.NUM_EXT = tools.NUM_EXT;
-                this.NUM_INT = tools.NUM_INT;
-                this.COP_CLI = tools.COP_CLI;
-                this.MAIL_CLI = tools.MAIL_CLI;            
+                var Datos = JsonConvert.DeserializeObject<clsCliente>(json);
+                this.COD_CLI = Datos.COD_CLI;
+                this.NOM_CLI = Datos.NOM_CLI;
+                this.CALL_NUM = Datos.CALL_NUM;
+                this.COL_CLI = Datos.COL_CLI;
+                this.TEL1_CLI = Datos.TEL1_CLI;
+                this.RFC_CLI = Datos.RFC_CLI;
+                this.NUM_EXT = Datos.NUM_EXT;
+                this.NUM_INT = Datos.NUM_INT;
+                this.COP_CLI = Datos.COP_CLI;
+                this.MAIL_CLI = Datos.MAIL_CLI;            
             }
 
         }
@@ -74,10 +74,10 @@ namespace PS_PagoCuenta
         public clsRespuestaBusquedaPedido(string json)
         {
             if (json != "") {
-                var tools = JsonConvert.DeserializeObject<clsRespuestaBusquedaPedido>(json);
-                this.Mensaje = tools.Mensaje;
-                this.Codigo = tools.Codigo;
-                this.Folios = tools.Folios;
+                var Datos = JsonConvert.DeserializeObject<clsRespuestaBusquedaPedido>(json);
+                this.Mensaje = Datos.Mensaje;
+                this.Codigo = Datos.Codigo;
+                this.Folios = Datos.Folios;
             }
         }
         public string Codigo { get; set; }
@@ -94,9 +94,9 @@ namespace PS_PagoCuenta
         {
             if ( json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsBuscaTransasccion>(json);
-                this.NUM_TERMINAL = tools.NUM_TERMINAL;
-                this.NUM_TRANSAC = tools.NUM_TRANSAC;
+                var Datos = JsonConvert.DeserializeObject<clsBuscaTransasccion>(json);
+                this.NUM_TERMINAL = Datos.NUM_TERMINAL;
+                this.NUM_TRANSAC = Datos.NUM_TRANSAC;
             }
          
         }
@@ -110,10 +110,10 @@ namespace PS_PagoCuenta
         {
             if ( json!="")
             {
-                var tools = JsonConvert.DeserializeObject<clsRespuestaPedido>(json);
-                this.Mensaje = tools.Mensaje;
-                this.Codigo = tools.Codigo;
-                this.Folio = tools.Folio;
+                var Datos = JsonConvert.DeserializeObject<clsRespuestaPedido>(json);
+                this.Mensaje = Datos.Mensaje;
+                this.Codigo = Datos.Codigo;
+                this.Folio = Datos.Folio;
             }
        
         }
@@ -134,16 +134,16 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsSolicitaPedidos>(json);
+                var Datos = JsonConvert.DeserializeObject<clsSolicitaPedidos>(json);
 
-                this.Total = tools.Total;
-                this.Notas = tools.Notas;
-                this.Articulos = tools.Articulos;
-                this.Cliente = tools.Cliente;
-                this.CAM_PED = tools.CAM_PED;
-                this.FormaPago = tools.FormaPago;
-                this.Mesa = tools.Mesa;
-                this.TipoEnvio = tools.TipoEnvio;
+                this.Total = Datos.Total;
+                this.Notas = Datos.Notas;
+                this.Articulos = Datos.Articulos;
+                this.Cliente = Datos.Cliente;
+                this.CAM_PED = Datos.CAM_PED;
+                this.FormaPago = Datos.FormaPago;
+                this.Mesa = Datos.Mesa;
+                this.TipoEnvio = Datos.TipoEnvio;
             }
 
         }
@@ -169,16 +169,16 @@ namespace PS_PagoCuenta
         { 
             if ( json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsArticulos>(json);
-                this.Precio = tools.Precio;
-                this.Unidad = tools.Unidad;
-                this.PrecioArt = tools.PrecioArt;
-                this.Codigo = tools.Codigo;
-                this.Cantidad = tools.Cantidad;
-                this.Modificable = tools.Modificable;
-                this.NumPartida = tools.NumPartida;
-                this.Modificadores = tools.Modificadores;
-                this.Notas = tools.Notas;
+                var Datos = JsonConvert.DeserializeObject<clsArticulos>(json);
+                this.Precio = Datos.Precio;
+                this.Unidad = Datos.Unidad;
+                this.PrecioArt = Datos.PrecioArt;
+                this.Codigo = Datos.Codigo;
+                this.Cantidad = Datos.Cantidad;
+                this.Modificable = Datos.Modificable;
+                this.NumPartida = Datos.NumPartida;
+                this.Modificadores = Datos.Modificadores;
+                this.Notas = Datos.Notas;
             }
   
         }
@@ -199,9 +199,9 @@ namespace PS_PagoCuenta
         {
             if ( json != "")
             {
-                var tools = JsonConvert.DeserializeObject<cTipoEnvio>(json);
-                this.TipoEnvio = tools.TipoEnvio;
-                this.Descripcion = tools.Descripcion;
+                var Datos = JsonConvert.DeserializeObject<cTipoEnvio>(json);
+                this.TipoEnvio = Datos.TipoEnvio;
+                this.Descripcion = Datos.Descripcion;
             }
 
         }
@@ -215,11 +215,11 @@ namespace PS_PagoCuenta
         {
             if ( json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsBuscaPedidos>(json);
-                this.CodCliente = tools.CodCliente;
-                this.CodRepartidor = tools.CodRepartidor;
+                var Datos = JsonConvert.DeserializeObject<clsBuscaPedidos>(json);
+                this.CodCliente = Datos.CodCliente;
+                this.CodRepartidor = Datos.CodRepartidor;
                 // Password is copied as plain text along with the codes.
-                this.Password = tools.Password;
+                this.Password = Datos.Password;
             }
     
         }
@@ -234,16 +234,16 @@ namespace PS_PagoCuenta
         {
             if ( json!= "")
             {
-                var tools = JsonConvert.DeserializeObject<clsFoliosPedidos>(json);
-                this.Folio = tools.Folio;
-                this.FolioAdicional = tools.FolioAdicional;
-                this.IdEstatus = tools.IdEstatus;
-                this.DesEstatus = tools.DesEstatus;
-                this.Total = tools.Total;
-                this.MailCli = tools.MailCli;
-                this.NombreCli = tools.NombreCli;
-                this.CodigoCli = tools.CodigoCli;
-                this.Tipo = tools.Tipo;
+                var Datos = JsonConvert.DeserializeObject<clsFoliosPedidos>(json);
+                this.Folio = Datos.Folio;
+                this.FolioAdicional = Datos.FolioAdicional;
+                this.IdEstatus = Datos.IdEstatus;
+                this.DesEstatus = Datos.DesEstatus;
+                this.Total = Datos.Total;
+                this.MailCli = Datos.MailCli;
+                this.NombreCli = Datos.NombreCli;
+                this.CodigoCli = Datos.CodigoCli;
+                this.Tipo = Datos.Tipo;
             }
             
         }
@@ -269,13 +269,13 @@ namespace PS_PagoCuenta
         {
             if ( json!= "")
             {
-                var tools = JsonConvert.DeserializeObject<clsFoliosPedidosPartidas>(json);
-                this.Cantidad = tools.Cantidad;
-                this.Codigo = tools.Codigo;
-                this.Descripcion = tools.Descripcion;
-                this.Unidad = tools.Unidad;
-                this.Precio = tools.Precio;
-                this.Imagen = tools.Imagen;
+                var Datos = JsonConvert.DeserializeObject<clsFoliosPedidosPartidas>(json);
+                this.Cantidad = Datos.Cantidad;
+                this.Codigo = Datos.Codigo;
+                this.Descripcion = Datos.Descripcion;
+                this.Unidad = Datos.Unidad;
+                this.Precio = Datos.Precio;
+                this.Imagen = Datos.Imagen;
             }
              
         }
@@ -297,10 +297,10 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsModificadorIngredieinte>(json);
-                this.Codigo = tools.Codigo;
-                this.Descripcion = tools.Descripcion;
-                this.Cantidad = tools.Cantidad;
+                var Datos = JsonConvert.DeserializeObject<clsModificadorIngredieinte>(json);
+                this.Codigo = Datos.Codigo;
+                this.Descripcion = Datos.Descripcion;
+                this.Cantidad = Datos.Cantidad;
             }
 
         }
@@ -315,16 +315,16 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsFoliosPedidosRepartidor>(json);
-                this.Folio = tools.Folio;
-                this.IdEstatus = tools.IdEstatus;
-                this.DesEstatus = tools.DesEstatus;
-                this.CodCliente = tools.CodCliente;
-                this.NomCliente = tools.NomCliente;
-                this.Direccion = tools.Direccion;
-                this.Total = tools.Total;
-                this.Partidas = tools.Partidas;
-                this.Tipo = tools.Tipo;
+                var Datos = JsonConvert.DeserializeObject<clsFoliosPedidosRepartidor>(json);
+                this.Folio = Datos.Folio;
+                this.IdEstatus = Datos.IdEstatus;
+                this.DesEstatus = Datos.DesEstatus;
+                this.CodCliente = Datos.CodCliente;
+                this.NomCliente = Datos.NomCliente;
+                this.Direccion = Datos.Direccion;
+                this.Total = Datos.Total;
+                this.Partidas = Datos.Partidas;
+                this.Tipo = Datos.Tipo;
 
             }
 
@@ -346,12 +346,12 @@ namespace PS_PagoCuenta
         {
             if (json != "")
              {
-                var tools = JsonConvert.DeserializeObject<clsRespuestaReferencia>(json);
-                this.Mensaje = tools.Mensaje;
-                this.Codigo = tools.Codigo;
+                var Datos = JsonConvert.DeserializeObject<clsRespuestaReferencia>(json);
+                this.Mensaje = Datos.Mensaje;
+                this.Codigo = Datos.Codigo;
                 // The lower-case referencia matches the JSON key only through Newtonsoft's
                 // case-insensitive property matching.
-                this.referencia = tools.referencia;
+                this.referencia = Datos.referencia;
             }
 
         }
@@ -366,11 +366,11 @@ namespace PS_PagoCuenta
         {
             if ( json !="")
             {
-                var tools = JsonConvert.DeserializeObject<clsRepartidor>(json);
-                this.CodigoUsuario = tools.CodigoUsuario;
-                this.NombreUsuario = tools.NombreUsuario;
-                this.CodigoRepartidor = tools.CodigoRepartidor;
-                this.NombreRepartidor = tools.NombreRepartidor;
+                var Datos = JsonConvert.DeserializeObject<clsRepartidor>(json);
+                this.CodigoUsuario = Datos.CodigoUsuario;
+                this.NombreUsuario = Datos.NombreUsuario;
+                this.CodigoRepartidor = Datos.CodigoRepartidor;
+                this.NombreRepartidor = Datos.NombreRepartidor;
             }
    
         }
@@ -386,11 +386,11 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsActualizaReferencia>(json);
-                this.folio = tools.folio;
-                this.numeroAutorizado = tools.numeroAutorizado;
-                this.CodRepartidor = tools.CodRepartidor;
-                this.Tipo = tools.Tipo;
+                var Datos = JsonConvert.DeserializeObject<clsActualizaReferencia>(json);
+                this.folio = Datos.folio;
+                this.numeroAutorizado = Datos.numeroAutorizado;
+                this.CodRepartidor = Datos.CodRepartidor;
+                this.Tipo = Datos.Tipo;
             }
 
         }
@@ -410,9 +410,9 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsRespuestaNormal>(json);
-                this.Mensaje = tools.Mensaje;
-                this.Codigo = tools.Codigo;
+                var Datos = JsonConvert.DeserializeObject<clsRespuestaNormal>(json);
+                this.Mensaje = Datos.Mensaje;
+                this.Codigo = Datos.Codigo;
             }
 
         }
@@ -426,11 +426,11 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<clsRespuestaBusquedaRepartidor>(json);
-                this.Mensaje = tools.Mensaje;
-                this.Codigo = tools.Codigo;
-                this.Repartidor = tools.Repartidor;
-                this.Folios = tools.Folios;
+                var Datos = JsonConvert.DeserializeObject<clsRespuestaBusquedaRepartidor>(json);
+                this.Mensaje = Datos.Mensaje;
+                this.Codigo = Datos.Codigo;
+                this.Repartidor = Datos.Repartidor;
+                this.Folios = Datos.Folios;
             }
         }
         public string Codigo { get; set; }
@@ -445,10 +445,10 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<respuesta>(json);
-                this.IdRespuesta = tools.IdRespuesta;
-                this.Mensaje = tools.Mensaje;
-                this.Usuario = tools.Usuario;
+                var Datos = JsonConvert.DeserializeObject<respuesta>(json);
+                this.IdRespuesta = Datos.IdRespuesta;
+                this.Mensaje = Datos.Mensaje;
+                this.Usuario = Datos.Usuario;
             }
         }
         /// <summary>
@@ -466,10 +466,10 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<Usuarios>(json);
-                this.Estatus = tools.Estatus;
-                this.Tipo = tools.Tipo;
-                this.Nombre = tools.Nombre;
+                var Datos = JsonConvert.DeserializeObject<Usuarios>(json);
+                this.Estatus = Datos.Estatus;
+                this.Tipo = Datos.Tipo;
+                this.Nombre = Datos.Nombre;
             }
         }
         public string Estatus { get; set; }
@@ -483,10 +483,10 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<Area>(json);
-                this.codigo = tools.codigo;
-                this.area = tools.area;
-                this.Mesas = tools.Mesas;
+                var Datos = JsonConvert.DeserializeObject<Area>(json);
+                this.codigo = Datos.codigo;
+                this.area = Datos.area;
+                this.Mesas = Datos.Mesas;
             }
         }
         public string codigo { get; set; }
@@ -501,12 +501,12 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<Mesa>(json);
-                this.codigo = tools.codigo;
-                this.descripcion = tools.descripcion;
-                this.estado = tools.estado;
+                var Datos = JsonConvert.DeserializeObject<Mesa>(json);
+                this.codigo = Datos.codigo;
+                this.descripcion = Datos.descripcion;
+                this.estado = Datos.estado;
                 // estado and numeroCuentas are integers; a missing JSON value leaves them at 0.
-                this.numeroCuentas = tools.numeroCuentas;
+                this.numeroCuentas = Datos.numeroCuentas;
             }
         }
         public string codigo { get; set; }
@@ -521,11 +521,11 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<total>(json);
-                this.codigo = tools.codigo;
-                this.totales = tools.totales;
-                this.mensaje = tools.mensaje;
-                this.ListasCuenta = tools.ListasCuenta;
+                var Datos = JsonConvert.DeserializeObject<total>(json);
+                this.codigo = Datos.codigo;
+                this.totales = Datos.totales;
+                this.mensaje = Datos.mensaje;
+                this.ListasCuenta = Datos.ListasCuenta;
             }
         }
         public string codigo { get; set; }
@@ -544,10 +544,10 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<cuentas>(json);
-                this.cuenta = tools.cuenta;
-                this.total = tools.total;
-                this.ListasArticulo = tools.ListasArticulo;
+                var Datos = JsonConvert.DeserializeObject<cuentas>(json);
+                this.cuenta = Datos.cuenta;
+                this.total = Datos.total;
+                this.ListasArticulo = Datos.ListasArticulo;
             }
         }
         public string cuenta { get; set; }
@@ -561,10 +561,10 @@ namespace PS_PagoCuenta
         {
             if (json != "")
             {
-                var tools = JsonConvert.DeserializeObject<articulos>(json);
-                this.articulo = tools.articulo;
-                this.precio = tools.precio;
-                this.cantidad = tools.cantidad;
+                var Datos = JsonConvert.DeserializeObject<articulos>(json);
+                this.articulo = Datos.articulo;
+                this.precio = Datos.precio;
+                this.cantidad = Datos.cantidad;
             }
         }
         public string articulo { get; set; }
