@@ -66,12 +66,11 @@ namespace PS_PagoCuenta
         /// </summary>
         public void ConexionBD( string conexion)
         {
-            string cx = conexion;
             conexionMySQL = null;
 
             conexionMySQL = DbProviderFactories.GetFactory("System.Data.Odbc").CreateConnection();
 
-            conexionMySQL.ConnectionString = cx;
+            conexionMySQL.ConnectionString = conexion;
             try
             {
                 conexionMySQL.Open();
@@ -472,10 +471,6 @@ namespace PS_PagoCuenta
             bool datos = false;
             try
             {
-                DataTable tabla = new DataTable();
-
-
-
                 using (var connection = new MySqlConnection(cxnMySQL.ConnectionString))
                 {
 
