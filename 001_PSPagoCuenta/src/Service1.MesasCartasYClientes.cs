@@ -65,27 +65,24 @@ namespace PS_PagoCuenta
             clsBaseDatos objBD = new clsBaseDatos();
             DataTable dtArea = new DataTable();
             string mensaje = "", idrespuesta = "0", sqlSentencia = "SELECT * FROM tblareasmesas ORDER BY COD_AREA;", JSONresult;
-            DataRow drArea, drMesas;
             List<Area> AreaList = new List<Area>();
             DataTable dtMesas = new DataTable();
 
             dtArea = objBD.datatableBD(sqlSentencia);
-            foreach (DataRow drAreas in dtArea.Rows)
+            foreach (DataRow drArea in dtArea.Rows)
             {
-                drArea = drAreas;
                 sqlSentencia = "SELECT * FROM tblmesas WHERE  COD_AREA = " + drArea["COD_AREA"].ToString() + " ORDER BY ORDEN_MES;";
 
                 dtMesas = objBD.datatableBD(sqlSentencia);
                 List<Mesa> MesaList = new List<Mesa>();
                 foreach (DataRow drMesa in dtMesas.Rows)
                 {
-                    drMesas = drMesa;
                     MesaList.Add(new Mesa
                     {
-                        codigo = drMesas["COD_MESA"].ToString(),
-                        descripcion = drMesas["DES_MES"].ToString(),
-                        estado = Convert.ToInt32(drMesas["ESTADO"].ToString()),
-                        numeroCuentas = Convert.ToInt32(drMesas["CUENTAS"].ToString())
+                        codigo = drMesa["COD_MESA"].ToString(),
+                        descripcion = drMesa["DES_MES"].ToString(),
+                        estado = Convert.ToInt32(drMesa["ESTADO"].ToString()),
+                        numeroCuentas = Convert.ToInt32(drMesa["CUENTAS"].ToString())
                     });
                 }
 

@@ -76,13 +76,13 @@ namespace PS_PagoCuenta
                         "WHERE a.FOL_PED = '" + fila["FOL_PED"].ToString() + "';";
                         DataTable dtPartidas = baseDatos.datatableBD(sqlConsulta);
 
-                        foreach (DataRow rowModicadoresIngredientes in dtPartidas.Rows)
+                        foreach (DataRow rowPartida in dtPartidas.Rows)
                         {
                             sqlConsulta = "SELECT a.INGREDIENTE, b.DES1_ART, a.CANT_ING " +
                               " FROM tblModifComanda as " +
                               " a INNER JOIN tblCatArticulos as b ON a.INGREDIENTE = b.COD1_ART" +
-                              " WHERE a.COD1_ART = '" + rowModicadoresIngredientes["COD1_ART"].ToString() + "' " +
-                              " AND a.INGREDIENTE <> '" + rowModicadoresIngredientes["COD1_ART"].ToString() + "' AND a.FOLIO = '" + fila["FOL_PED"].ToString() + "'";
+                              " WHERE a.COD1_ART = '" + rowPartida["COD1_ART"].ToString() + "' " +
+                              " AND a.INGREDIENTE <> '" + rowPartida["COD1_ART"].ToString() + "' AND a.FOLIO = '" + fila["FOL_PED"].ToString() + "'";
 
                             DataTable dataTablemodificadorIngredientes = baseDatos.datatableBD(sqlConsulta);
 
@@ -99,11 +99,11 @@ namespace PS_PagoCuenta
 
                             listaPartidas.Add(new clsFoliosPedidosPartidas
                             {
-                                Cantidad = rowModicadoresIngredientes["CAN_PRE"].ToString(),
-                                Codigo = rowModicadoresIngredientes["COD1_ART"].ToString(),
-                                Descripcion = rowModicadoresIngredientes["DES1_ART"].ToString(),
-                                Unidad = rowModicadoresIngredientes["COD_UND"].ToString(),
-                                Precio = rowModicadoresIngredientes["PCIO_UNI"].ToString(),
+                                Cantidad = rowPartida["CAN_PRE"].ToString(),
+                                Codigo = rowPartida["COD1_ART"].ToString(),
+                                Descripcion = rowPartida["DES1_ART"].ToString(),
+                                Unidad = rowPartida["COD_UND"].ToString(),
+                                Precio = rowPartida["PCIO_UNI"].ToString(),
                                 Imagen = null , ModificadoresIng = modificadoresIngredientes
                             });
                         }
