@@ -430,9 +430,9 @@ namespace PS_PagoCuenta
             foreach (DataRow dr in dtPaq.Rows)
             {
                 ssql = "SELECT * FROM tblRenPaquetes WHERE COD1_PAQ = '" + dr["COD1_ART"].ToString() + "' AND MODIF_INT = 0 AND MODIF_LISTA = 0 AND MODIF_OPC = 0";
-                foreach (DataRow dr2 in _DB.datatableBD(ssql).Rows)
+                foreach (DataRow drIngrediente in _DB.datatableBD(ssql).Rows)
                 {
-                    ssql = "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values ('" + EscapaTexto(_Mesa) + "', 1, " + (_Mesa.Length > 0 ? 1 : 0) + ", '" + dr["COD1_ART"].ToString() + "', '" + dr2["COD1_ART"].ToString() + "', 0, " + Convert.ToDecimal(dr2["CAN_ART"].ToString()) * _Cantidad + ", '', " + _NumPartida + ", '" + _folio + "', '" + dr2["COD_UND"].ToString() + "'); ";
+                    ssql = "INSERT INTO tblModifComanda (COD_MESA, NUM_COM, NUM_CTA, COD1_ART, INGREDIENTE, MODIFICABLE, CANT_ING, MESA_ADJ, NUM_REN, FOLIO, UND_ING) values ('" + EscapaTexto(_Mesa) + "', 1, " + (_Mesa.Length > 0 ? 1 : 0) + ", '" + dr["COD1_ART"].ToString() + "', '" + drIngrediente["COD1_ART"].ToString() + "', 0, " + Convert.ToDecimal(drIngrediente["CAN_ART"].ToString()) * _Cantidad + ", '', " + _NumPartida + ", '" + _folio + "', '" + drIngrediente["COD_UND"].ToString() + "'); ";
                     _DB.ejecuta(ssql);
                 }
                 //Se consultan los paquetes contenidos en el paquete actual
@@ -475,12 +475,11 @@ namespace PS_PagoCuenta
             bool Impuesto1Gravable = false;
             decimal PorcentajeImpuesto1 = 0;
             decimal PorcentajeImpuesto2 = 0;
-            decimal Cambio = 1;
+            decimal CodigoMoneda = 1;
             decimal ImporteFinal = 0;
             decimal ImpuestoEnImporte = 0;
             string SQL;
 
-            DataTable dtLTbl = new DataTable();
             clsBaseDatos Datos = new clsBaseDatos();
 
             SQL = "SELECT COD1_ART,DES1_ART,DES2_ART,COD_IMP,IMP2_ART,COD_MON,FEC_UCO,FEC_UCP," +
@@ -513,13 +512,13 @@ namespace PS_PagoCuenta
 
                 if (_rW["COD_MON"].ToString().Length > 0)
                 {
-                    Cambio = Convert.ToInt32(_rW["COD_MON"].ToString());
+                    CodigoMoneda = Convert.ToInt32(_rW["COD_MON"].ToString());
                 }
                 else
                 {
-                    Cambio = 1;
+                    CodigoMoneda = 1;
                 }
-                dtImp = Datos.datatableBD("SELECT TIP_CAM FROM tblMonedas WHERE COD_MON=" + Cambio + ";");
+                dtImp = Datos.datatableBD("SELECT TIP_CAM FROM tblMonedas WHERE COD_MON=" + CodigoMoneda + ";");
             }
             ImpuestoEnImporte = Convert.ToDecimal(Datos.stringValor("SELECT IMPTO_IMP FROM tblUndCosPreArt WHERE COD1_ART='" + EscapaTexto(CodigoDelArticulo) + "' AND EQV_UND=1"));
             ImporteFinal = PrecioNuevoConImpuesto - ImpuestoEnImporte;
