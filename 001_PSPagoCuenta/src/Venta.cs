@@ -159,9 +159,9 @@ namespace PS_PagoCuenta
                         string codigoArt_ = "";
                         string des_art = "";
                         string prcio_ = "";
-                        string impues_ = "";
-                        string impues_2 = "";
-                        string impues_negativo = "";
+                        string impues2_ = "";
+                        string impues1_ = "";
+                        string impues2_gravable = "";
                         string nldev_ = "";
                         string codDepAlma = "";
                         string codUniMed = "";
@@ -186,9 +186,9 @@ namespace PS_PagoCuenta
                         foreach (DataRow articulo in caracteristicas_.Rows) // Recorrer articulos
                         {
                             des_art = articulo["DES1_ART"].ToString();
-                            impues_ = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
-                            impues_2 = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["COD_IMP"].ToString() + "");
-                            impues_negativo = bd.stringValor("SELECT GRAVA_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
+                            impues2_ = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
+                            impues1_ = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["COD_IMP"].ToString() + "");
+                            impues2_gravable = bd.stringValor("SELECT GRAVA_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
                         }
                         foreach (DataRow MercItem in MercA.Rows) // Recorrer articulos
                         {
@@ -203,8 +203,8 @@ namespace PS_PagoCuenta
                             cantidad_,//1 CANT
                             codUniMed,//#2 UNIDAD
                             prcio_,//3 PCIO_VEN
-                            impues_2,//#4 IMP1_ART
-                            impues_,//5 IMP2_ART
+                            impues1_,//#4 IMP1_ART
+                            impues2_,//5 IMP2_ART
                             cveccli, //6 VENDEDOR
                             codDepAlma,//7 ALMACEN
                             nldev_, //8 DESCUENTO
@@ -213,7 +213,7 @@ namespace PS_PagoCuenta
                             des_art,//#11 DES_ART
                             "0",//#12 DESC_ADI
                             impEntero,//#13 IMP_EXENTO
-                            impues_negativo,//14 IMP_GRAVABLE
+                            impues2_gravable,//14 IMP_GRAVABLE
                             precUnidSin,//15 PRECIO_IVA
                             bd.stringValor("SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscaparTexto(codigoArt_) + "'"),//16 RESTRINGE_PUNTO
                             "",//#17 ALMACENMAT
@@ -337,9 +337,9 @@ namespace PS_PagoCuenta
                         string cantidad_ = "";
                         string codigoArt_ = "";
                         string des_art = "";
-                        string impues_ = "";
-                        string impues_2 = "";
-                        string impues_negativo = "";
+                        string impues2_ = "";
+                        string impues1_ = "";
+                        string impues2_gravable = "";
                         string nldev_ = "";
                         string codDepAlma = "";
                         string codUniMed = "";
@@ -369,9 +369,9 @@ namespace PS_PagoCuenta
                         foreach (DataRow articulo in caracteristicas_.Rows) // Recorrer articulos
                         {
                             des_art = articulo["DES1_ART"].ToString();
-                            impues_ = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
-                            impues_2 = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["COD_IMP"].ToString() + "");
-                            impues_negativo = bd.stringValor("SELECT GRAVA_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
+                            impues2_ = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
+                            impues1_ = bd.stringValor("SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["COD_IMP"].ToString() + "");
+                            impues2_gravable = bd.stringValor("SELECT GRAVA_IMP FROM tblImpuestos WHERE COD_IMP =" + articulo["IMP2_ART"].ToString() + "");
                         }
                         foreach (DataRow MercItem in MercA.Rows) // Recorrer articulos
                         {
@@ -386,8 +386,8 @@ namespace PS_PagoCuenta
                             cantidad_,//1 CANT
                             codUniMed,//#2 UNIDAD
                             precUnitario,//3 PCIO_VEN
-                            impues_2,//#4 IMP1_ART
-                            impues_,//5 IMP2_ART
+                            impues1_,//#4 IMP1_ART
+                            impues2_,//5 IMP2_ART
                             cveccli, //6 VENDEDOR
                             codDepAlma,//7 ALMACEN
                             nldev_, //8 DESCUENTO
@@ -396,7 +396,7 @@ namespace PS_PagoCuenta
                             des_art,//#11 DES_ART
                             "0",//#12 DESC_ADI
                             (Convert.ToDecimal( impEntero) * Convert.ToDecimal(cantidad_)).ToString(),//#13 IMP_EXENTO
-                            impues_negativo,//14 IMP_GRAVABLE
+                            impues2_gravable,//14 IMP_GRAVABLE
                             precUnidSin,//15 PRECIO_IVA
                             bd.stringValor("SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscaparTexto(codigoArt_) + "'"),//16 RESTRINGE_PUNTO
                             "",//#17 ALMACENMAT
