@@ -249,7 +249,7 @@ namespace PS_PagoCuenta
             }
             catch (Exception es)
             {
-                string val1 = es.Message;
+                string mensajeError = es.Message;
                 return "";
             }
             finally
@@ -432,7 +432,7 @@ namespace PS_PagoCuenta
             }
             catch (Exception es)
             {
-                string val1 = es.Message;
+                string mensajeError = es.Message;
             }
             finally
             {
