@@ -93,7 +93,7 @@ namespace PS_PagoCuenta
 
             bd = new clsBaseDatos();
             //Variables de encabezados
-            string turno = "";
+            string codigoCaja = "";
             string cveccli = "";
             string codemp = "";
             string noTerminal_ = "";
@@ -148,7 +148,7 @@ namespace PS_PagoCuenta
             try
             {
                 //Verifico si exixte el numero de caja
-                turno = bd.stringValor("SELECT * FROM tblCajas WHERE VEN_CAJ = 0  order by COD_CAJ");
+                codigoCaja = bd.stringValor("SELECT * FROM tblCajas WHERE VEN_CAJ = 0  order by COD_CAJ");
 
                 while (xtr.Read())
                 {
@@ -263,9 +263,9 @@ namespace PS_PagoCuenta
                                 
             }
 
-            DataTable tablaPapa = new DataTable();
+            DataTable capasCaducidad = new DataTable();
 
-            GeneraNotaVenta("", 1, 1, false, "PUBLIC", DateTime.Now.ToString("yyyyMMdd"), cRecibe_, articulosXMLDT, Convert.ToInt32(turno), totalArt, cambio, importeIVAFormaPago, cveccli, "", codemp, 0, 0, true, "", "", tablaPapa);
+            GeneraNotaVenta("", 1, 1, false, "PUBLIC", DateTime.Now.ToString("yyyyMMdd"), cRecibe_, articulosXMLDT, Convert.ToInt32(codigoCaja), totalArt, cambio, importeIVAFormaPago, cveccli, "", codemp, 0, 0, true, "", "", capasCaducidad);
             
             return FolioNV;
         }
