@@ -567,7 +567,7 @@ namespace PS_PagoCuenta
             bool bGravable = false;
             decimal cImporteImp = 0;
             decimal cImporteImp2 = 0;
-            decimal cCantidadDeVenta = 1;
+            decimal cCodigoMoneda = 1;
             decimal cPreUnd = 0;
             decimal cImptoImp = 0;
             DataTable rstPrincipal = new DataTable();
@@ -596,14 +596,14 @@ namespace PS_PagoCuenta
                 }
                 if (drDatos["COD_MON"].ToString().Length > 0)
                 {
-                    cCantidadDeVenta = Convert.ToInt32(drDatos["COD_MON"].ToString());
+                    cCodigoMoneda = Convert.ToInt32(drDatos["COD_MON"].ToString());
                 }
                 else
                 {
-                    cCantidadDeVenta = 1;
+                    cCodigoMoneda = 1;
                 }
 
-                rst = bd.datatableBD("SELECT TIP_CAM FROM tblMonedas WHERE COD_MON=" + cCantidadDeVenta + ";");
+                rst = bd.datatableBD("SELECT TIP_CAM FROM tblMonedas WHERE COD_MON=" + cCodigoMoneda + ";");
                 if (drDatos["COD_MON"].ToString().Length > 0)
                 {
                     Convert.ToDecimal(drDatos["COD_MON"].ToString());
