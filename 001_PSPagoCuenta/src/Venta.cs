@@ -870,7 +870,7 @@ namespace PS_PagoCuenta
         
         private bool GrabarGeneralAlmacen(bool bSegundaVuelta, string sReferenciaMov, string dFechaMov, string dHoraMov, string sCodAlmMov, string sCodAlmRef, string sCodConceptoMov, string sConceptoGralMov, int iCodMonedaMov, decimal cTipoDeCambioMov, long iNumRenMov, decimal cCantidadTotal, decimal cCostoTotal, EstatusMovimientoAlmacen EstatusMovAlm, string sFolioGeneralMov, string sConceptoMov, string dFechaRegistro, string sReferenciaAdicional, string sFolioTransferencia, string sCodigoUsuario, string sSucursalReferencia, ref string sFolTraspaso, ref string sFolioPrincipal, ref string mensajeRegreso)
         {
-            string FolioPrincipal = "";
+            string mensajeFolio = "";
             bool bMovAlmacenValido = false;
             int Regresa = 0;
             int RegresaVueltas = 0;
@@ -879,9 +879,9 @@ namespace PS_PagoCuenta
             {
                 if (sConceptoMov != "NVEN")
                 {
-                    sReferenciaMov = GeneraFolio((Regresa > 50), sCodConceptoMov, ref FolioPrincipal, 1,false);
+                    sReferenciaMov = GeneraFolio((Regresa > 50), sCodConceptoMov, ref mensajeFolio, 1,false);
                 }
-                sFolioGeneralMov = RegresaFolioGrl((Regresa > 50), sConceptoGralMov, ref FolioPrincipal);
+                sFolioGeneralMov = RegresaFolioGrl((Regresa > 50), sConceptoGralMov, ref mensajeFolio);
                 if (Regresa > 50)
                 {
                     Regresa = 0;
