@@ -1109,10 +1109,10 @@ namespace PS_PagoCuenta
                 {
                     bd.ejecuta("DELETE FROM tblGralVentas WHERE REF_DOC='" + EscaparTexto(sFolioNV) + "';");
                 }
-                string stf = bd.stringValor("SELECT NUM_MOV FROM tblGralAlmacen WHERE FOL_GRL='" + EscaparTexto(folCveTransSalida) + "';");
-                if (stf.Length > 0)
+                string sNumMov = bd.stringValor("SELECT NUM_MOV FROM tblGralAlmacen WHERE FOL_GRL='" + EscaparTexto(folCveTransSalida) + "';");
+                if (sNumMov.Length > 0)
                 {
-                    LongCapasDeCostos = Convert.ToInt32(stf);
+                    LongCapasDeCostos = Convert.ToInt32(sNumMov);
                 }
             }
             #endregion
@@ -1202,12 +1202,12 @@ namespace PS_PagoCuenta
                 }
                 if (ValidarArticulo(sCodigoArt_, PSValidacionDeArticulo.EsPaqueteDependiente))
                 {
-                    foreach (DataRow drLocal2 in bd.datatableBD("SELECT COD1_ART,CAN_ART,COD_UND FROM tblRenPaquetes WHERE COD1_PAQ='" + EscaparTexto(sCodigoArt_) + "';").Rows)
+                    foreach (DataRow drRenPaquete in bd.datatableBD("SELECT COD1_ART,CAN_ART,COD_UND FROM tblRenPaquetes WHERE COD1_PAQ='" + EscaparTexto(sCodigoArt_) + "';").Rows)
                     {
-                        sCodigoAux = drLocal2["COD1_ART"].ToString();
-                        cCantidadPorUnidad = Convert.ToDecimal(drLocal2["CAN_ART"].ToString());
-                        cCantidadTotalXUnidad = Convert.ToDecimal(drLocal2["CAN_ART"].ToString()) * cCanOrigUnidad;
-                        sCodigoUnidadAux = drLocal2["COD_UND"].ToString();
+                        sCodigoAux = drRenPaquete["COD1_ART"].ToString();
+                        cCantidadPorUnidad = Convert.ToDecimal(drRenPaquete["CAN_ART"].ToString());
+                        cCantidadTotalXUnidad = Convert.ToDecimal(drRenPaquete["CAN_ART"].ToString()) * cCanOrigUnidad;
+                        sCodigoUnidadAux = drRenPaquete["COD_UND"].ToString();
                     }
                 }
                 else if (ValidarArticulo(sCodigoArt_, PSValidacionDeArticulo.EsSegmento))
