@@ -983,7 +983,7 @@ namespace PS_PagoCuenta
             decimal cCantidadDeDescuento;
             decimal cCantidadTotalXUnidad;
             decimal cCantidadPorUnidad;
-            decimal costoprom;
+            decimal cCantidadCapa;
             //-------------------------------
 
             string sFolioNV = "";
@@ -1125,7 +1125,7 @@ namespace PS_PagoCuenta
             cNumAsProducto = new string[1, 1];
             bManejaCaducidad = false;
             TotCapas = 0;
-            costoprom = 0;
+            cCantidadCapa = 0;
             
             foreach (DataRow drLocal in ArrayFlxDisplay.Rows)
             {
@@ -1321,11 +1321,11 @@ namespace PS_PagoCuenta
                                 {
                                     if (cNumAsProducto[i, 3] == iNumeroPartida.ToString())
                                     {
-                                        costoprom = Convert.ToDecimal(cNumAsProducto[i, 0]);
-                                        cCantidadSalidaLote += costoprom;
+                                        cCantidadCapa = Convert.ToDecimal(cNumAsProducto[i, 0]);
+                                        cCantidadSalidaLote += cCantidadCapa;
                                         lote = cNumAsProducto[i, 1];
                                         caducidad_ = cNumAsProducto[i, 2];
-                                        GrabarRenglonAlmacen(LongCapasDeCostos, sFolioNV, sCodAlmMov, "", sCodigoAux, costoprom, sCodigoUnidadPPal, cCosUndBase * cTipoCambioArticulo, sUsuReg, folCveTransSalida, 1, "", cTipoCambioArticulo, lote, GenerarFecha(caducidad_));
+                                        GrabarRenglonAlmacen(LongCapasDeCostos, sFolioNV, sCodAlmMov, "", sCodigoAux, cCantidadCapa, sCodigoUnidadPPal, cCosUndBase * cTipoCambioArticulo, sUsuReg, folCveTransSalida, 1, "", cTipoCambioArticulo, lote, GenerarFecha(caducidad_));
                                     }
                                 }
                             }
