@@ -1528,27 +1528,27 @@ namespace PS_PagoCuenta
             string sRefMov = "";
             decimal cCosUnd = 0;
             decimal cCantidadSalidaCapa = 0;
-            decimal CosRef = 0;
+            decimal cCantidadAcumulada = 0;
             DataTable rstAuxiliar = new DataTable();
             cCantidadSalidaCapa = 0;
-            CosRef = 0;
+            cCantidadAcumulada = 0;
             //Procesar capas
             rstCapasDeCostos.DefaultView.Sort = "COD1_ART, NUM_MOV";
 
             foreach (DataRowView drLocal in rstCapasDeCostos.DefaultView)
             {
-                if (CosRef >= cCantidadSalida)
+                if (cCantidadAcumulada >= cCantidadSalida)
                 {
                     break;
                 }
                 if (drLocal["COD1_ART"].ToString() == sCod1Art && drLocal["NUM_LOT"].ToString() == sNumeroDeLote && sNumeroDeLote.Length > 0)
                 {
                     sRefMov = drLocal["REF_MOV"].ToString();
-                    CosRef = CosRef + Convert.ToDecimal(drLocal["EXI_ART"].ToString());
+                    cCantidadAcumulada = cCantidadAcumulada + Convert.ToDecimal(drLocal["EXI_ART"].ToString());
                     cCosUnd = Convert.ToDecimal(drLocal["COS_UNI"].ToString());
-                    if (CosRef > cCantidadSalida)
+                    if (cCantidadAcumulada > cCantidadSalida)
                     {
-                        cCantidadSalidaCapa = cCantidadSalida - (CosRef - Convert.ToDecimal(drLocal["EXI_ART"].ToString()));
+                        cCantidadSalidaCapa = cCantidadSalida - (cCantidadAcumulada - Convert.ToDecimal(drLocal["EXI_ART"].ToString()));
                         bd.ejecuta("INSERT INTO tblAdicionalCapas (NUM_ENT,REF_ENT,CAN_SAL,REF_SAL,COD1_ART,FEC_SAL,COS_REF) VALUES (" +
                             drLocal["NUM_MOV"].ToString() + ",'" + EscaparTexto(sRefMov) +
                             "'," + cCantidadSalidaCapa + ",'" + EscaparTexto(sReferenciaSalida) + "'," +
@@ -1559,7 +1559,7 @@ namespace PS_PagoCuenta
                         {
                             bd.ejecuta("INSERT INTO tblCostos (REF_MOV,FEC_MOV,COD1_ART,CAN_ART,COS_UNI,SAL_ART,EXI_ART,COD_MON,TIP_CAM,TIP_MOV,COD_ALM,COD_UND,EQV_UND,NUM_LOT,FEC_CAD,NUM_MOV,NUM_PEDIM) VALUES ('" +
                                 EscaparTexto(rstAuxiliar.Rows[0]["REF_MOV"].ToString()) + "'," + GenerarFecha(rstAuxiliar.Rows[0]["FEC_MOV"].ToString()) + ",'" + EscaparTexto(rstAuxiliar.Rows[0]["COD1_ART"].ToString()) + "'," + rstAuxiliar.Rows[0]["CAN_ART"].ToString() + "," + cCosUnd +
-                                "," + (Convert.ToDecimal(rstAuxiliar.Rows[0]["CAN_ART"].ToString()) - (CosRef - cCantidadSalida)) + "," + (CosRef - cCantidadSalida) +
+                                "," + (Convert.ToDecimal(rstAuxiliar.Rows[0]["CAN_ART"].ToString()) - (cCantidadAcumulada - cCantidadSalida)) + "," + (cCantidadAcumulada - cCantidadSalida) +
                                 "," + rstAuxiliar.Rows[0]["COD_MON"].ToString() + "," + rstAuxiliar.Rows[0]["TIP_CAM"].ToString() + "," +
                                 "'" + EscaparTexto(rstAuxiliar.Rows[0]["TIP_MOV"].ToString()) + "','" + EscaparTexto(rstAuxiliar.Rows[0]["COD_ALM"].ToString()) + "'," +
                                 "'" + EscaparTexto(rstAuxiliar.Rows[0]["COD_UND"].ToString()) + "'," + rstAuxiliar.Rows[0]["EQV_UND"].ToString() +
@@ -1581,11 +1581,11 @@ namespace PS_PagoCuenta
                 else if (drLocal["COD1_ART"].ToString() == sCod1Art && drLocal["NUM_PEDIM"].ToString() == sPedimentoCapa && sPedimentoCapa.Length > 0)
                 {
                     sRefMov = drLocal["REF_MOV"].ToString();
-                    CosRef = CosRef + Convert.ToDecimal(drLocal["EXI_ART"].ToString());
+                    cCantidadAcumulada = cCantidadAcumulada + Convert.ToDecimal(drLocal["EXI_ART"].ToString());
                     cCosUnd = Convert.ToDecimal(drLocal["COS_UNI"].ToString());
-                    if (CosRef > cCantidadSalida)
+                    if (cCantidadAcumulada > cCantidadSalida)
                     {
-                        cCantidadSalidaCapa = cCantidadSalida - (CosRef - Convert.ToDecimal(drLocal["EXI_ART"].ToString()));
+                        cCantidadSalidaCapa = cCantidadSalida - (cCantidadAcumulada - Convert.ToDecimal(drLocal["EXI_ART"].ToString()));
                         bd.ejecuta("INSERT INTO tblAdicionalCapas (NUM_ENT,REF_ENT,CAN_SAL,REF_SAL,COD1_ART,FEC_SAL,COS_REF) VALUES (" +
                             drLocal["NUM_MOV"].ToString() + ",'" + EscaparTexto(sRefMov) +
                         "'," + cCantidadSalidaCapa + ",'" + EscaparTexto(sReferenciaSalida) + "'," +
@@ -1596,7 +1596,7 @@ namespace PS_PagoCuenta
                         {
                             bd.ejecuta("INSERT INTO tblCostos (REF_MOV,FEC_MOV,COD1_ART,CAN_ART,COS_UNI,SAL_ART,EXI_ART,COD_MON,TIP_CAM,TIP_MOV,COD_ALM,COD_UND,EQV_UND,NUM_LOT,FEC_CAD,NUM_MOV,NUM_PEDIM) VALUES ('" +
                                 EscaparTexto(rstAuxiliar.Rows[0]["REF_MOV"].ToString()) + "'," + GenerarFecha(rstAuxiliar.Rows[0]["FEC_MOV"].ToString()) + ",'" + EscaparTexto(rstAuxiliar.Rows[0]["COD1_ART"].ToString()) + "'," + rstAuxiliar.Rows[0]["CAN_ART"].ToString() + "," + cCosUnd +
-                                "," + (Convert.ToDecimal(rstAuxiliar.Rows[0]["CAN_ART"].ToString()) - (CosRef - cCantidadSalida)) + "," + (CosRef - cCantidadSalida) +
+                                "," + (Convert.ToDecimal(rstAuxiliar.Rows[0]["CAN_ART"].ToString()) - (cCantidadAcumulada - cCantidadSalida)) + "," + (cCantidadAcumulada - cCantidadSalida) +
                                 "," + rstAuxiliar.Rows[0]["COD_MON"].ToString() + "," + rstAuxiliar.Rows[0]["TIP_CAM"].ToString() + "," +
                                 "'" + EscaparTexto(rstAuxiliar.Rows[0]["TIP_MOV"].ToString()) + "','" + EscaparTexto(rstAuxiliar.Rows[0]["COD_ALM"].ToString()) + "'," +
                                 "'" + EscaparTexto(rstAuxiliar.Rows[0]["COD_UND"].ToString()) + "'," + rstAuxiliar.Rows[0]["EQV_UND"].ToString() +
