@@ -1637,14 +1637,14 @@ namespace PS_PagoCuenta
             decimal cCosOrg;
             decimal cEquivalenciaOrg;
             decimal cTipoCambioOrg;
-            string sFecHoy2 = "";
+            string sFechaActual = "";
             string sFolioGeneral = "";
             string sCodUndOrg = "";
             string sMovPaq = "";
             decimal cCosOrgVen = 0;
             DataTable rstDesglosaPaq = new DataTable();
 
-            sFecHoy2 = DateTime.Now.ToString("yyyyMMdd");
+            sFechaActual = DateTime.Now.ToString("yyyyMMdd");
             string sFecHora = DateTime.Now.ToString("hh:mm:ss");
             sMovPaq = sFolConVta;
             sFolioGeneral = sGrlAlmVta;
@@ -1691,7 +1691,7 @@ namespace PS_PagoCuenta
                         cCantidadOrg * cEquivalenciaOrg + " WHERE COD1_ART='" + EscaparTexto(sCod1Art) + "' AND COD_ALM='" + EscaparTexto(sAlmOrg) + "';");
 
                     GrabarRenglonAlmacen(iNumMov, sMovPaq, sAlmOrg, "", sCod1Art, cCantidadOrg, sCodUndOrg, cCosOrg * cTipoCambioOrg, sUsuReg, sFolioGeneral, cEquivalenciaOrg, "", cTipoCambioOrg, "", GenerarFecha("18000101"));
-                    GrabarCapaDeCostos(sMovPaq, GenerarFecha(sFecHoy2), "SALM", sCod1Art, cCantidadOrg * cEquivalenciaOrg, sCodUndOrg, cEquivalenciaOrg, cCosOrg, iCodMonedaOrg, cTipoCambioOrg, sAlmOrg, 0, cCantidadOrg * cEquivalenciaOrg, "", GenerarFecha("18000101"), "");
+                    GrabarCapaDeCostos(sMovPaq, GenerarFecha(sFechaActual), "SALM", sCod1Art, cCantidadOrg * cEquivalenciaOrg, sCodUndOrg, cEquivalenciaOrg, cCosOrg, iCodMonedaOrg, cTipoCambioOrg, sAlmOrg, 0, cCantidadOrg * cEquivalenciaOrg, "", GenerarFecha("18000101"), "");
                     cCosPro = cCosPro + Convert.ToDecimal(drPaq["COS_PRO"].ToString()) * cCantidadOrg;
                     SalidaPromedioNET(drPaq["COD_ALM"].ToString(), sMovPaq, ref cCosOrgVen, sCod1Art);
                 }
