@@ -1875,24 +1875,24 @@ namespace PS_PagoCuenta
 
         private bool DesglosePromocion(string codPaq, decimal CantPri, string Codigo, ref DataTable rstApuntador, ref DataTable rstRenPaquetes, string sCodAlmBase)
         {
-            DataTable rst2 = new DataTable();
+            DataTable rstConsulta = new DataTable();
             DataTable rstUndBase = new DataTable();
             bool bEsPadre = false;
-            bool b = false;
+            bool bCostoReposicion = false;
             string codUndBase = "";
             decimal cCosPro = 0;
             decimal cCantidad = 0;
 
             DataTable rst = new DataTable();
-            rst2 = bd.datatableBD("SELECT PV_COSTOREP FROM tblParametrosGenerales;");
-            b = false;
-            if (rst2.Rows.Count > 0)
+            rstConsulta = bd.datatableBD("SELECT PV_COSTOREP FROM tblParametrosGenerales;");
+            bCostoReposicion = false;
+            if (rstConsulta.Rows.Count > 0)
             {
-                b = rst2.Rows[0]["PV_COSTOREP"].ToString() != "0";
+                bCostoReposicion = rstConsulta.Rows[0]["PV_COSTOREP"].ToString() != "0";
             }
-            rst2 = bd.datatableBD("SELECT COD1_PAQ,tblRenPaquetes.COD1_ART,CAN_ART,tblRenPaquetes.COD_UND,ART_PAQ,EQV_UND,COS_PRO,COS_REP FROM (tblRenPaquetes INNER JOIN tblCatArticulos ON tblRenPaquetes.COD1_ART = tblCatArticulos.COD1_ART) INNER JOIN tblUndCosPreArt ON (tblRenPaquetes.COD_UND= tblUndCosPreArt.COD_UND AND tblRenPaquetes.COD1_ART=tblUndCosPreArt.COD1_ART) WHERE tblRenPaquetes.COD1_PAQ='" + EscaparTexto(Codigo) + "';");
+            rstConsulta = bd.datatableBD("SELECT COD1_PAQ,tblRenPaquetes.COD1_ART,CAN_ART,tblRenPaquetes.COD_UND,ART_PAQ,EQV_UND,COS_PRO,COS_REP FROM (tblRenPaquetes INNER JOIN tblCatArticulos ON tblRenPaquetes.COD1_ART = tblCatArticulos.COD1_ART) INNER JOIN tblUndCosPreArt ON (tblRenPaquetes.COD_UND= tblUndCosPreArt.COD_UND AND tblRenPaquetes.COD1_ART=tblUndCosPreArt.COD1_ART) WHERE tblRenPaquetes.COD1_PAQ='" + EscaparTexto(Codigo) + "';");
             bEsPadre = false;
-            foreach (DataRow drRows in rst2.Rows)
+            foreach (DataRow drRows in rstConsulta.Rows)
             {
                 int Index_;
                 if (drRows["ART_PAQ"].ToString() != "0")
@@ -1926,7 +1926,7 @@ namespace PS_PagoCuenta
                 {
                     codUndBase = rstUndBase.Rows[0]["COD_UND"].ToString();
                     cCosPro = Convert.ToDecimal(rstUndBase.Rows[0]["COS_PRO"].ToString());
-                    if (b)
+                    if (bCostoReposicion)
                     {
                         cCosPro = Convert.ToDecimal(rstUndBase.Rows[0]["COS_REP"].ToString());
                     }
@@ -1937,7 +1937,7 @@ namespace PS_PagoCuenta
                     if (drRows["EQV_UND"].ToString() != "0")
                     {
                         cCosPro = Convert.ToDecimal(drRows["COS_PRO"].ToString()) / Convert.ToDecimal(drRows["EQV_UND"].ToString());
-                        if (b)
+                        if (bCostoReposicion)
                         {
                             cCosPro = Convert.ToDecimal(drRows["COS_REP"].ToString()) / Convert.ToDecimal(drRows["EQV_UND"].ToString());
                         }
@@ -1945,7 +1945,7 @@ namespace PS_PagoCuenta
                     else
                     {
                         cCosPro = Convert.ToDecimal(drRows["COS_PRO"].ToString());
-                        if (b)
+                        if (bCostoReposicion)
                         {
                             cCosPro = Convert.ToDecimal(drRows["COS_REP"].ToString());
                         }
