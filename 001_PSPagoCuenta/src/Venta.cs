@@ -2031,7 +2031,7 @@ namespace PS_PagoCuenta
         {
             int FiLast = 0;
             string PNFolio;
-            string val2 = "";
+            string sFolioNuevo = "";
 
             PNFolio = ParteNumericaDelFolio(Folio, ref FiLast);
             if (PNFolio.Length == 0)
@@ -2041,14 +2041,14 @@ namespace PS_PagoCuenta
             long sRes = Convert.ToInt64("1" + PNFolio) + 1;
             if (sRes.ToString().Substring(0, 1) == "2")
             {
-                val2 = "1" + sRes.ToString().Substring(1);
+                sFolioNuevo = "1" + sRes.ToString().Substring(1);
             }
             else
             {
-                val2 = sRes.ToString().Substring(1);
+                sFolioNuevo = sRes.ToString().Substring(1);
             }
-            val2 = Folio.Substring(0, FiLast) + val2;
-            return val2;
+            sFolioNuevo = Folio.Substring(0, FiLast) + sFolioNuevo;
+            return sFolioNuevo;
         }
 
         private string ParteNumericaDelFolio(string Folio, ref int PosicionNumeros)
