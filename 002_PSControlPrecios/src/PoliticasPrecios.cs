@@ -384,7 +384,7 @@ namespace PS_ControlPrecios
             bool _ImpGrava = objArt.Impuesto1Gravable;
             decimal _PorcImp1 = objArt.PorcentajeImpuesto1;
             decimal _PorcImp2 = objArt.PorcentajeImpuesto2;
-            iMoneda = System.Convert.ToInt32(objArt.CodigoDeMoneda);
+            iMoneda = objArt.CodigoDeMoneda;
 
             if (ImpuestoEnImporte > Decimal.Zero)
             {
@@ -487,8 +487,8 @@ namespace PS_ControlPrecios
             _ImpGrav = objArt.Impuesto1Gravable;
             _PorcIM1 = objArt.PorcentajeImpuesto1;
             _PorcIm2 = objArt.PorcentajeImpuesto2;
-            iMoneda = System.Convert.ToInt32(objArt.CodigoDeMoneda);
-            _TipoCambio = Convert.ToDecimal(objArt.TipoDeCambio);
+            iMoneda = objArt.CodigoDeMoneda;
+            _TipoCambio = objArt.TipoDeCambio;
             // The new price is converted with the article's exchange rate before taxes are
             // removed. Example: 10.00 at rate 20 becomes 200.00.
             PrecioNuevoConImpuesto = PrecioNuevoConImpuesto * _TipoCambio;
