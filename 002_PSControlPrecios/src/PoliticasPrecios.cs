@@ -220,11 +220,11 @@ namespace PS_ControlPrecios
             {
                 if (precioAntesImp == 0)
                 {
-                    bPrecioBase = System.Convert.ToByte(1);
+                    bPrecioBase = 1;
                 }
                 else
                 {
-                    bPrecioBase = System.Convert.ToByte(0);
+                    bPrecioBase = 0;
                 }
 
             }
