@@ -402,8 +402,8 @@ namespace DaldaDor
                     }
 
                     MySqlCommand Comando = new MySqlCommand(sentencia, c) { CommandType = CommandType.Text, CommandTimeout =0};
-                    MySqlDataReader IDataReader = Comando.ExecuteReader();
-                    dt.Load(IDataReader);
+                    MySqlDataReader myReader = Comando.ExecuteReader();
+                    dt.Load(myReader);
 
                     if (c.State == ConnectionState.Open)
                     {
