@@ -83,7 +83,6 @@ namespace DaldaDor
         /// </summary>
         internal void ConexionBD(String conexion)
         {
-            string conex = conexion;
             conexionMySQL = null;
 
             DbProviderFactory factory = null;
@@ -91,7 +90,7 @@ namespace DaldaDor
             factory = DbProviderFactories.GetFactory("System.Data.Odbc");
 
             conexionMySQL = factory.CreateConnection();
-            conexionMySQL.ConnectionString = conex;
+            conexionMySQL.ConnectionString = conexion;
             try
             {
                 conexionMySQL.Open();
