@@ -522,10 +522,10 @@ namespace DaldaDor
             {
                 using (MySqlConnection c = new MySqlConnection(cxnMySQL.ConnectionString))
                 {
-                    if ((c.State == ConnectionState.Closed))
+                    if (c.State == ConnectionState.Closed)
                     {
                         c.Open();
-                        while ((c.State != ConnectionState.Open))
+                        while (c.State != ConnectionState.Open)
                         {
                             System.Threading.Thread.Sleep(500);
                         }
