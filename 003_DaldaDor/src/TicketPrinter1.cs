@@ -342,11 +342,11 @@ namespace DaldaDor
             elements.Add(() => DrawText(text, align, bold));
         }
 
-        private void AddSeparator(int i)
+        private void AddSeparator(int tipo)
         {
             int ancho = GetCharsPerLine();
             string linea = "";
-            switch (i)
+            switch (tipo)
             {
                 case 1: linea = new string('-', ancho) + "\n"; break;
                 case 2: linea = new string('*', ancho) + "\n"; break;
