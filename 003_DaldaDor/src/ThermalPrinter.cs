@@ -30,7 +30,7 @@ namespace DaldaDor
             }
 
             [DllImport("winspool.Drv", EntryPoint = "OpenPrinterA", SetLastError = true)]
-            public static extern bool OpenPrinter(string src, out IntPtr hPrinter, IntPtr pd);
+            public static extern bool OpenPrinter(string pPrinterName, out IntPtr hPrinter, IntPtr pd);
 
             [DllImport("winspool.Drv", EntryPoint = "ClosePrinter", SetLastError = true)]
             public static extern bool ClosePrinter(IntPtr hPrinter);
