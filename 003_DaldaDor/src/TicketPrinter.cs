@@ -178,7 +178,7 @@ namespace DaldaDor
                 if (imgW > Context.TicketWidth) imgW = Context.TicketWidth - 4; // Safety margin
                 // Height keeps the source aspect ratio and is at least 1 pixel. For example, a
                 // 200x100 image drawn at width 120 gets height 60.
-                int imgH = Math.Max(1, (int)((float)previewImage.Height / previewImage.Width * (float)imgW));
+                int imgH = Math.Max(1, (int)((float)previewImage.Height / previewImage.Width * imgW));
 
                 float drawX = 0;
                 if (align == ThermalAlign.Center)
@@ -456,7 +456,7 @@ namespace DaldaDor
             // QR Model: 2
             Context.Buffer.AddRange(new byte[] { 0x1D, 0x28, (byte)'k', 0x04, 0x00, (byte)'1', (byte)'A', 50, 0x00 });
             // Module Size: 6
-            Context.Buffer.AddRange(new byte[] { 0x1D, 0x28, (byte)'k', 0x03, 0x00, (byte)'1', (byte)'C', (byte)6 });
+            Context.Buffer.AddRange(new byte[] { 0x1D, 0x28, (byte)'k', 0x03, 0x00, (byte)'1', (byte)'C', 6 });
             // Error Correction Level: L
             Context.Buffer.AddRange(new byte[] { 0x1D, 0x28, (byte)'k', 0x03, 0x00, (byte)'1', (byte)'E', 48 });
             // Store Data in symbol storage

@@ -64,7 +64,7 @@ namespace DaldaDor
         {
             // ASUMIMOS una fuente monospace (Courier New) de ~7 pixeles por caracter
             // para calcular cuántos caracteres caen en el ancho del ticket.
-            return (int)Math.Floor((double)ticketWidth / 7.0);
+            return (int)Math.Floor(ticketWidth / 7.0);
         }
 
         private string Truncate(string text, int maxChars)
