@@ -1,5 +1,5 @@
 /* Stand-in for the Windows print spooler (winspool.Drv) and the thermal printer behind it.
- * Built by 003_DaldaDor/DaldaDor.csproj as libwinspool.Drv.so, which Mono loads for
+ * Built by DaldaDor/DaldaDor.csproj as libwinspool.Drv.so, which Mono loads for
  * [DllImport("winspool.Drv")]. Each print job's bytes are appended to <printer name>.prn in the
  * folder named by WINSPOOL_DIR (default: spool under the working folder, created if missing). */
 #include <errno.h>
