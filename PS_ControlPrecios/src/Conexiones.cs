@@ -24,16 +24,5 @@ namespace PS_Conexiones
             }
             return dtDatos;
         }
-
-        public static int Ejecuta(string CadenaDeConexion, string Sentencia, params MySqlParameter[] Parametros)
-        {
-            using (MySqlConnection cxn = Conexion(CadenaDeConexion))
-            using (MySqlCommand cmd = new MySqlCommand(Sentencia, cxn))
-            {
-                cmd.Parameters.AddRange(Parametros);
-                cxn.Open();
-                return cmd.ExecuteNonQuery();
-            }
-        }
     }
 }

@@ -9,6 +9,7 @@ using System.ServiceModel.Activation;
 using System.ServiceModel;
 using MySql.Data.MySqlClient;
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Drawing;
@@ -151,7 +152,7 @@ namespace PS_PagoCuenta
             }
             else
             {
-                Conexiones.Ejecuta(clsBaseDatos.cxnBD, "UPDATE tblCajas SET USO_CAJ = @uso WHERE VEN_CAJ = 4 AND COD_CAJ = @caja;", new MySqlParameter("@uso", uso), new MySqlParameter("@caja", idCaja));
+                objBD.ejecuta("UPDATE tblCajas SET USO_CAJ = @uso WHERE VEN_CAJ = 4 AND COD_CAJ = @caja;", new Dictionary<string, object> { { "@uso", uso }, { "@caja", idCaja } });
                 clsCajaES.Estatus = "0";
                 clsCajaES.Mensaje = "";
             }
